@@ -11,7 +11,7 @@ dotnet build RCForb.slnx -c Release -nologo -v q
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 cd bin/tests
 set +e
-xvfb-run -a mono "$runner" RalsaRex.Tests.dll -parallel none "$@" | tee /tmp/xunit.out
+xvfb-run -a mono "$runner" RalsaRex.Tests.dll -noshadow -parallel none "$@" | tee /tmp/xunit.out
 rc=${PIPESTATUS[0]}
 set -e
 # The runner's closing summary as the plain line CI reads.

@@ -78,7 +78,7 @@ namespace RCForbClient
         /// OpenDevices skips a virtual device whose port name is empty.
         /// </summary>
         public static int VirtualHRD_Port = 7809;
-        public static EmulateVersion VirtualHRD_Version = EmulateVersion.K3;
+        public static EmulateVersion VirtualHRD_Version = EmulateVersion.v6;
         public static string VirtualRadio_Port = "";
 		public static string VirtualRotator_Port = "";
 		public static string VirtualWinkey_Port = "";
@@ -833,7 +833,7 @@ namespace RCForbClient
 
                 RadioState state = new RadioState();
                 _k3 = new Radio(_k3port, state);
-                if (!_k3.LoadDriver(Radio.Drivers.RigcatK3Remote))
+                if (!_k3.LoadDriver(Radio.Drivers.Elecraft_K3Term))
                 {
                     _k3port = null;
                     _k3 = null;

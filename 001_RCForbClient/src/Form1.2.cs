@@ -550,7 +550,7 @@ namespace RCForbClient
                 {
                     lc.UrlClicked += (o, e) =>
                     {
-                        this.ShowWaitForm("Please Wait...", "Launching URL...", false, 1000);
+                        ShowWaitForm("Please Wait...", "Launching URL...", false, 1000);
                         
                         Utils.OpenUrl(o.ToString());
 
@@ -564,13 +564,13 @@ namespace RCForbClient
                     {
                         if (!lc.Username.IsEmpty() && !lc.Password.IsEmpty())
                         {
-                            this.ShowWaitForm("Please Wait", "Checking Login Information...", false, 0);
+                            ShowWaitForm("Please Wait", "Checking Login Information...", false, 0);
 
                             // Login succeeds if either of the two CheckLogin calls succeeds; the
                             // second is only tried after the first fails.
-                            if (UserManager.CheckLogin(lc.Username, lc.Password, ref status, false, false))
+                            if (UserManager.CheckLogin(lc.Username, lc.Password, out status, false, false))
                             {
-                                this.ShowWaitForm("Please Wait", "Login Successful", false, 0);
+                                ShowWaitForm("Please Wait", "Login Successful", false, 0);
 
                                 success = true;
 
@@ -578,9 +578,9 @@ namespace RCForbClient
                                 // the UI thread for that time.
                                 System.Threading.Thread.Sleep(1000);
                             }
-                            else if (UserManager.CheckLogin(lc.Username, lc.Password, ref status, true, false))
+                            else if (UserManager.CheckLogin(lc.Username, lc.Password, out status, true, false))
                             {
-                                this.ShowWaitForm("Please Wait", "Login Successful", false, 0);
+                                ShowWaitForm("Please Wait", "Login Successful", false, 0);
 
                                 success = true;
 
@@ -588,7 +588,7 @@ namespace RCForbClient
                             }
 
                             // The wait form is closed whether or not either login check succeeded.
-                            this.CloseWaitForm(false);
+                            CloseWaitForm(false);
                         }
                         else
                         {
@@ -681,7 +681,7 @@ namespace RCForbClient
             {
                 HideLogin = true;
 
-                this.CloseWaitForm(false);
+                CloseWaitForm(false);
 
                 this.ShowLoginForm();
             }
@@ -709,7 +709,7 @@ namespace RCForbClient
 
                     Version latestVersion = null;
 
-                    if (Tools.IsUpdateAvailable(Tools.ApplicationType.RemoteControlForb, Utils.GetVersion(), out url, out latestVersion))
+                    if (Tools.IsUpdateAvailable(Tools.ApplicationType.RCForbClientv09, Utils.GetVersion(), out url, out latestVersion))
                     {
                         this.InvokeIfRequired(() =>
                         {
@@ -825,7 +825,7 @@ namespace RCForbClient
                 AudioManager.CwSideToneWPM--;
             }
 
-            this.ShowWaitForm(AudioManager.CwSideToneWPM.ToString() + " WPM", "RCForb Client", false, 750);
+            ShowWaitForm(AudioManager.CwSideToneWPM.ToString() + " WPM", "RCForb Client", false, 750);
         }
 
         /// <summary>
@@ -839,7 +839,7 @@ namespace RCForbClient
                 AudioManager.CwSideToneWPM++;
             }
 
-            this.ShowWaitForm(AudioManager.CwSideToneWPM.ToString() + " WPM", "RCForb Client", false, 750);
+            ShowWaitForm(AudioManager.CwSideToneWPM.ToString() + " WPM", "RCForb Client", false, 750);
         }
     }
 }

@@ -84,7 +84,7 @@ namespace RCForbClient
 
         private void TrackUserOnlineQueueWork(RemoteConnection rmt = null)
         {
-            ThreadPool.QueueUserWorkItem((Object o) => { UserManager.TrackUserOnline(rmt); });
+            ThreadPool.QueueUserWorkItem((Object o) => { string m; UserManager.TrackUserOnline(rmt.Username, rmt.Password, out m, rmt.OrbId); });
         }
 
         private void BeginConnection(RemoteConnection rmt)
@@ -271,7 +271,7 @@ namespace RCForbClient
 
                     this.Invoke((System.Action)(() =>
                     {
-                        this.CloseWaitForm();
+                        CloseWaitForm();
                         XtraMessageBox.Show(this, message, "Connection Failure", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }));
                 }

@@ -20,7 +20,6 @@ using DevExpress.XtraLayout.Utils;
 using DevExpress.XtraBars.Alerter;
 using System.Net.Sockets;
 using RalsaRex.SCF;
-using RalsaRex.CWOverCW;
 
 namespace RCForbClient
 {

@@ -14,18 +14,8 @@ using System.Windows.Forms;
 namespace RCForbClient
 {
     [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
-    [ComVisible(true)]
     public partial class Form1 : DevExpress.XtraBars.Ribbon.RibbonForm
     {
-        ConnectionManager netmgr;
-
-        private DevExpress.XtraBars.Docking.DockManager dockManager1;
-        private DevExpress.XtraBars.Docking2010.DocumentManager documentManager1;
-
-        private DevExpress.XtraBars.BarEditItem barEditItemVirtualHRD_Config;
-        private DevExpress.XtraBars.BarToggleSwitchItem barToggleSwitchItemAutoReconnect;
-        private DevExpress.XtraBars.BarEditItem barEditItemRestoreLayout;
-
         private void barButtonItem13_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
         {
             // The wipe is not done here. It is flagged so it runs when the program exits, so the

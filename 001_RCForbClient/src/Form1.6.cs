@@ -39,7 +39,7 @@ namespace RCForbClient
         {
             string errorMessage = null;
             // A null rmt passes a null orb id; a failure is only logged, not raised.
-            if (!UserManager.TrackUserOnline(_username, _password, ref errorMessage, rmt?.OrbId))
+            if (!UserManager.TrackUserOnline(_username, _password, out errorMessage, rmt?.OrbId))
             {
                 DebugControl.Error("API.UserManager", errorMessage);
             }

@@ -23,7 +23,6 @@ using DevExpress.LookAndFeel;
 using DevExpress.XtraBars.Alerter;
 using RalsaRex.VSP;
 using System.Security.Permissions;
-using RalsaRex.VoIP.Controls.Audio;
 using RalsaRex.DB;
 using RalsaRex.API;
 using System.Runtime.CompilerServices;

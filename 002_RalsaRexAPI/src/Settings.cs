@@ -186,6 +186,12 @@ namespace RalsaRex.API
 
         public static event DownloadProgressChangedEventHandler DownloadProgress;
 
+        static string WebBase(string url)
+        {
+            string b = Environment.GetEnvironmentVariable("RALSAREX_WEB_BASE");
+            return string.IsNullOrEmpty(b) ? url : b.TrimEnd('/') + new Uri(url).PathAndQuery;
+        }
+
 
         public static bool DownloadUrl(string url, string file, int timeoutMS = 20000)
         {
@@ -226,7 +232,7 @@ namespace RalsaRex.API
                 {
                     try
                     {
-                        client.DownloadFileAsync(new Uri(url), file);
+                        client.DownloadFileAsync(new Uri(WebBase(url)), file);
                     }
                     catch (Exception x)
                     {
@@ -300,7 +306,7 @@ namespace RalsaRex.API
                 {
                     try
                     {
-                        client.DownloadStringAsync(new Uri(url));
+                        client.DownloadStringAsync(new Uri(WebBase(url)));
                     }
                     catch (Exception)
                     {
@@ -431,7 +437,7 @@ namespace RalsaRex.API
                 {
                     try
                     {
-                        client.UploadValuesAsync(new Uri(uri), "POST", pairs);
+                        client.UploadValuesAsync(new Uri(WebBase(uri)), "POST", pairs);
                     }
                     catch (Exception e)
                     {

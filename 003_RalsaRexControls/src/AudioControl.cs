@@ -7,7 +7,6 @@ using DevExpress.XtraEditors.Controls;
 using DevExpress.Utils;
 using System.Media;
 using NAudio.Wave;
-using RalsaRex.VoIP.UI;
 using DevExpress.XtraGauges.Core.Base;
 using RalsaRex.RCF;
 using RalsaRex.VoIP;

@@ -1,4 +1,3 @@
-using RalsaRex.VoIP.UI;
 
 namespace RalsaRex.Controls
 {

@@ -5,10 +5,8 @@ using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
-using RalsaRex.API.RigCommands;
 using RalsaRex.NLua;
 using RalsaRex.RCF;
-using RalsaRex.VoIP.UI;
 namespace RalsaRex.Controls
 {
     public partial class BandsControl : XtraUserControl
@@ -143,13 +141,13 @@ namespace RalsaRex.Controls
             // A metre band is converted to megahertz as 300 divided by the wavelength in metres.
             // Example: 49M gives about 6.12 MHz.
             swlFreq = 300 / swlFreq;
-            _client.SetFrequencyA(Frequency.Convert(swlFreq.ToString(), Frequency.FreqFormat.MHZ, Frequency.FreqFormat.Hz));
+            _client.SetFrequencyA(Frequency.Convert(swlFreq.ToString(), Frequency.FreqFormat.MHz, Frequency.FreqFormat.Hz));
         }
 
         private void comboBoxEdit3_EditValueChanged(object sender, EventArgs e)
         {            
             // Air presets are listed in kHz and converted to Hz for the radio.
-            _client.SetFrequencyA(Frequency.Convert(comboBoxEdit3.SelectedItem.ToString(), Frequency.FreqFormat.KHZ, Frequency.FreqFormat.Hz));
+            _client.SetFrequencyA(Frequency.Convert(comboBoxEdit3.SelectedItem.ToString(), Frequency.FreqFormat.kHz, Frequency.FreqFormat.Hz));
         }
     }
 }

@@ -52,6 +52,12 @@ namespace RalsaRex.Networking {
 		/// </summary>
 		public const byte _KEY_OFF = 251;
 
+		public const byte CMD_HEADER = _UTF8STRING;
+		public const byte PING = _PINGPONG;
+		public const byte CLIENT_CMD_HEADER = _USEROUT;
+		public const byte UDPSERVER_CMD_HEADER = _HEARTBEAT;
+		public const byte DATA_CMD_HEADER = _USERIN;
+
 		public static readonly int MAX_BUFFER_SIZE = 8192;
 		public static readonly int CONTROL_CMD_SIZE = 1;
 		public static readonly double HEARTBEAT_TIMEOUT = 15.0;

@@ -1,4 +1,4 @@
-namespace RalsaRex.Networking {
+namespace RalsaRex.Networking.Tcp {
     using System;
     using System.Net;
     using System.Net.Sockets;

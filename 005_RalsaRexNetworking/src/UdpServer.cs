@@ -3,7 +3,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Collections.Generic;
-using RalsaRex.Util;
 
 namespace RalsaRex.Networking
 {

@@ -1,0 +1,8 @@
+namespace RalsaRex.Networking
+{
+    public enum IServerProtocol
+    {
+        TCP,
+        UDP
+    }
+}

@@ -1,0 +1,7 @@
+namespace RalsaRex.Networking
+{
+    public enum NatType
+    {
+        Unknown
+    }
+}
