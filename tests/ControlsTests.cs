@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
@@ -220,8 +221,14 @@ namespace RalsaRex.Tests
                 }
             };
             closer.Start();
-            Assert.True(Pump(() => closed && grid.GetRowCellValue(0, "Frequency") != null, 8000));
-            closer.Stop();
+            try
+            {
+                Assert.True(Pump(() => closed && grid.GetRowCellValue(0, "Frequency") != null, 8000));
+            }
+            finally
+            {
+                closer.Dispose();
+            }
             Assert.Equal(42, Convert.ToInt32(grid.GetRowCellValue(0, "OrbId")));
 
             grid.FocusedRowHandle = 0;
@@ -252,6 +259,12 @@ namespace RalsaRex.Tests
                 && titles.Contains("Antennas") && titles.Contains("Tower")));
             Assert.True(Button(relayCtrl, "Dipole").Checked);
             Assert.Contains("123", Field<LabelControl>(rotCtrl, "labelControlBearing").Text);
+
+            // State that the station reports is shown, never sent back as a user's change.
+            Send("amp::dropdown::Antenna::1", "switch::button::Dipole::0");
+            Assert.True(Pump(() => (string)All(ampCtrl).OfType<ComboBoxEdit>().Single().EditValue == "1" && !Button(relayCtrl, "Dipole").Checked));
+            Thread.Sleep(200);
+            Assert.DoesNotContain(received.ToArray(), c => c.StartsWith("amp::dropdown::") || c.StartsWith("switch::button::"));
 
             Button(relayCtrl, "Yagi").Checked = true;
             Assert.Equal("switch::button::Yagi::1", Expect("switch::button::"));
@@ -295,6 +308,13 @@ namespace RalsaRex.Tests
                 Assert.True(Pump(() => log.Has("updateFrequencyA(\"14074000\");") && log.Has("updateButton(\"TX\", \"0\");")));
                 html.InitRadioDisplayFromRadioState();
                 Assert.True(Pump(() => log.Has("updateRadioName(\"K3\");") && log.Has("updateButtons(\"TX\");") && log.Has("updateDropdown(\"Mode\", \"USB\");")));
+
+                // The shipped page defines every function the control calls.
+                var pageText = File.ReadAllText(Path.Combine(Path.GetDirectoryName(new Uri(typeof(ControlsTests).Assembly.CodeBase).LocalPath), "radio", "radio.html"));
+                foreach (var name in log.Lines.Select(l => Regex.Match(l, @"WebView2: (update\w+)\(").Groups[1].Value).Where(n => n.Length > 0).Distinct())
+                {
+                    Assert.Contains("function " + name + "(", pageText);
+                }
 
                 var web = Field<Microsoft.Web.WebView2.WinForms.WebView2>(html, "webView");
                 var hostObjects = (System.Collections.IDictionary)web.CoreWebView2.GetType().GetField("HostObjects", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(web.CoreWebView2);

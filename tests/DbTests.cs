@@ -15,7 +15,6 @@ namespace RalsaRex.Tests
         public DbTests()
         {
             Directory.CreateDirectory(dir);
-            NativeLibs.BesideAssemblyOf(typeof(SQLiteConnection), "libe_sqlite3.so");
         }
 
         public void Dispose()

@@ -12,7 +12,6 @@ namespace RalsaRex.Tests
 
         public LuaTests()
         {
-            NativeLibs.BesideAssemblyOf(typeof(global::KeraLua.Lua), "liblua54.so");
             Interface.Init();
             radio = new Radio(null, new RadioState());
             radio.LoadDriver(Radio.Drivers.Dummy);

@@ -25,7 +25,6 @@ namespace RCForbClient
 
         public enum ConnectionFailedReason
         {
-            AlreadyConnected,
             InvalidAddressOrPort,
             SocketConnectFailed,
             NoResponseFromServer
@@ -65,10 +64,7 @@ namespace RCForbClient
         public void BeginConnect(string host, int port, ServerType type, int voipPort)
         {
             if (IsConnectingOrConnected)
-            {
-                OnConnectionFailed(new ConnectionFailedReason[] { ConnectionFailedReason.AlreadyConnected });
                 return;
-            }
 
             _connecting = true;
             Thread t = new Thread(() => ConnectWorker(host, port, type, voipPort));

@@ -21,7 +21,8 @@ namespace RCForbClient
         public static TableLayoutPanel Create(UserControl owner, Size size)
         {
             TableLayoutPanel t = new TableLayoutPanel();
-            t.Dock = DockStyle.Fill;
+            t.Dock = DockStyle.Top;
+            t.AutoSize = true;
             t.ColumnCount = 2;
             t.Padding = new Padding(4);
             t.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));

@@ -263,6 +263,7 @@ namespace RCForbClient
             // 
             // fileMenu
             // 
+            this.fileMenu.ItemLinks.Add(this.barSubItem2);
             this.fileMenu.ItemLinks.Add(this.barButtonItem5);
             this.fileMenu.ItemLinks.Add(this.barButtonItem2);
             this.fileMenu.Name = "fileMenu";
@@ -855,7 +856,9 @@ namespace RCForbClient
             // 
             // ribbonPageGroupTools
             // 
-            this.ribbonPageGroupTools.ItemLinks.Add(this.barSubItem2);
+            this.ribbonPageGroupTools.ItemLinks.Add(this.barButtonItem10);
+            this.ribbonPageGroupTools.ItemLinks.Add(this.barButtonItem3);
+            this.ribbonPageGroupTools.ItemLinks.Add(this.barButtonItem13);
             this.ribbonPageGroupTools.Name = "ribbonPageGroupTools";
             this.ribbonPageGroupTools.Text = "Tools";
             // 

@@ -56,7 +56,7 @@ namespace RCForbClient {
             // Collecting garbage first lets finalizers release file handles before a cleanup
             // process or an updater starts.
             GC.Collect();
-            GC.WaitForFullGCComplete(5000);
+            try { GC.WaitForFullGCComplete(5000); } catch (NotImplementedException) { } // not implemented under Mono
             // A wipe requested during the session takes precedence over the updater. The client
             // relaunches itself with PerformCleanUp, so the deletion runs in a fresh process.
             if (RunCleanWipeOnExit) {

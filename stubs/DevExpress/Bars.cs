@@ -231,7 +231,7 @@ namespace DevExpress.XtraBars
         // The editor width of this link only (bar edit items).
         public int Width
         {
-            get => View?.Width ?? 0;
+            get => View?.Tag as int? ?? 0;
             set { if (View != null) { View.Tag = value; Item.UpdateView(View); } }
         }
     }

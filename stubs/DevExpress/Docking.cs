@@ -20,9 +20,27 @@ namespace DevExpress.XtraBars.Docking
 
     public class ControlContainer : Panel { }
 
+    // A panel caption; collapsed side panels show it as a vertical strip.
+    class Caption : Label
+    {
+        internal bool Vertical;
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            if (!Vertical)
+            {
+                base.OnPaint(e);
+                return;
+            }
+            e.Graphics.TranslateTransform(Width, 0);
+            e.Graphics.RotateTransform(90);
+            using (var b = new SolidBrush(ForeColor))
+                e.Graphics.DrawString(Text, Font, b, 4, 3);
+        }
+    }
+
     public class DockPanel : Panel
     {
-        readonly Label header = new Label { Dock = System.Windows.Forms.DockStyle.Top, Height = 20, TextAlign = ContentAlignment.MiddleLeft, BackColor = SystemColors.ActiveCaption, ForeColor = SystemColors.ActiveCaptionText, Cursor = Cursors.Hand };
+        readonly Caption header = new Caption { Dock = System.Windows.Forms.DockStyle.Top, Height = 20, TextAlign = ContentAlignment.MiddleLeft, BackColor = SystemColors.ActiveCaption, ForeColor = SystemColors.ActiveCaptionText, Cursor = Cursors.Hand };
         DockingStyle dock;
         DockVisibility visibility;
         Size expanded;
@@ -88,12 +106,15 @@ namespace DevExpress.XtraBars.Docking
             collapsed = c;
             ControlContainer.Visible = !c;
             bool vertical = base.Dock == System.Windows.Forms.DockStyle.Top || base.Dock == System.Windows.Forms.DockStyle.Bottom;
+            header.Vertical = c && !vertical;
+            header.Dock = header.Vertical ? System.Windows.Forms.DockStyle.Fill : System.Windows.Forms.DockStyle.Top;
             if (c && vertical)
-                Height = header.Height;
+                Height = 20;
             else if (c)
-                Width = 100;
+                Width = 20;
             else
                 Size = expanded;
+            header.Invalidate();
         }
 
         internal XElement Save() => new XElement("Panel", new XAttribute("ID", ID), new XAttribute("Text", Text), new XAttribute("Dock", dock),

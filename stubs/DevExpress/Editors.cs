@@ -203,7 +203,9 @@ namespace DevExpress.XtraEditors
         }
         void Apply()
         {
-            DropDownStyle = props.TextEditStyle == TextEditStyles.Standard ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList;
+            var style = props.TextEditStyle == TextEditStyles.Standard ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList;
+            if (DropDownStyle != style)
+                DropDownStyle = style;
             if (!Items.Cast<object>().SequenceEqual(props.Items))
             {
                 BeginUpdate();

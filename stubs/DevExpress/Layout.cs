@@ -36,7 +36,7 @@ namespace DevExpress.XtraLayout
         internal abstract Control View { get; }
         public string Name { get; set; }
         public bool TextVisible { get; set; }
-        public LayoutVisibility Visibility { get => visibility; set { visibility = value; if (View != null) View.Visible = value != LayoutVisibility.Never; } }
+        public LayoutVisibility Visibility { get => visibility; set { visibility = value; if (View != null) View.Visible = value != LayoutVisibility.Never; Group?.Arrange(); } }
         public void HideToCustomization() => Group?.Remove(this);
         public void RestoreFromCustomization(LayoutControlGroup group) => group.Insert(group.Items.Count, this);
         public void RestoreFromCustomization(BaseLayoutItem near, InsertType type)
@@ -63,16 +63,12 @@ namespace DevExpress.XtraLayout
 
     public class LayoutControlGroup : BaseLayoutItem, ISupportInitialize
     {
-        readonly FlowLayoutPanel panel = new FlowLayoutPanel { AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Margin = new System.Windows.Forms.Padding(0) };
-        LayoutType type;
-        public LayoutControlGroup() { DefaultLayoutType = LayoutType.Vertical; }
+        readonly Panel panel = new Panel { Margin = new System.Windows.Forms.Padding(0) };
+        int width, updating;
+        bool arranging;
         internal override Control View => panel;
         public List<BaseLayoutItem> Items { get; } = new List<BaseLayoutItem>();
-        public LayoutType DefaultLayoutType
-        {
-            get => type;
-            set { type = value; panel.FlowDirection = value == LayoutType.Vertical ? FlowDirection.TopDown : FlowDirection.LeftToRight; panel.WrapContents = value == LayoutType.Horizontal; Stretch(panel.MaximumSize.Width); }
-        }
+        public LayoutType DefaultLayoutType { get; set; } = LayoutType.Vertical;
         public bool GroupBordersVisible { get; set; }
         public bool AllowDrawBackground { get; set; }
         public bool AllowCustomizeChildren { get; set; }
@@ -99,21 +95,25 @@ namespace DevExpress.XtraLayout
 
         internal void Insert(int index, BaseLayoutItem item)
         {
-            index = Math.Max(0, Math.Min(index, Items.Count));
-            Items.Insert(index, item);
+            Items.Insert(Math.Max(0, Math.Min(index, Items.Count)), item);
             item.Group = this;
-            if (item.View == null)
-                return;
-            panel.Controls.Add(item.View);
-            panel.Controls.SetChildIndex(item.View, Items.Take(index).Count(x => x.View != null));
-            Stretch(panel.MaximumSize.Width);
+            if (item.View != null)
+            {
+                panel.Controls.Add(item.View);
+                item.View.SizeChanged += Changed;
+            }
+            Arrange();
         }
 
         internal void Remove(BaseLayoutItem item)
         {
             Items.Remove(item);
             if (item.View != null)
+            {
+                item.View.SizeChanged -= Changed;
                 panel.Controls.Remove(item.View);
+            }
+            Arrange();
         }
 
         internal void Clear(bool dispose)
@@ -126,27 +126,43 @@ namespace DevExpress.XtraLayout
             }
         }
 
-        // Fixes the group to the width; a vertical group gives each item the full width.
-        internal void Stretch(int width)
+        void Changed(object sender, EventArgs e) => Arrange();
+
+        // Vertical groups stack their items at the full width; horizontal ones put them in rows at their own width.
+        internal void Arrange(int w = -1)
         {
-            if (width <= 0)
+            if (w >= 0)
+                width = w;
+            if (arranging || updating > 0 || width <= 0)
                 return;
-            panel.MinimumSize = panel.MaximumSize = new Size(width, 0);
-            int inner = width - panel.Padding.Horizontal;
-            foreach (var i in Items.Where(x => x.View != null))
+            arranging = true;
+            var pad = panel.Padding;
+            int inner = width - pad.Horizontal, x = pad.Left, y = pad.Top, row = 0;
+            foreach (var i in Items.Where(i => i.View != null && i.Visibility != LayoutVisibility.Never))
             {
-                var m = i.View.Margin.Horizontal;
-                if (i is LayoutControlGroup g)
-                    g.Stretch(type == LayoutType.Vertical ? inner - m : Math.Min(inner - m, g.panel.PreferredSize.Width));
-                else if (type == LayoutType.Vertical)
-                    i.View.Width = inner - m;
+                var c = i.View;
+                var g = i as LayoutControlGroup;
+                int cw = DefaultLayoutType == LayoutType.Vertical ? inner : Math.Min(inner, g != null ? inner : Math.Max(c.PreferredSize.Width, c.MinimumSize.Width));
+                if (g != null)
+                    g.Arrange(cw);
                 else
-                    i.View.Width = Math.Min(inner - m, Math.Max(i.View.PreferredSize.Width, i.View.MinimumSize.Width));
+                    c.Width = cw;
+                if (DefaultLayoutType == LayoutType.Vertical || x + cw > width - pad.Right && x > pad.Left)
+                {
+                    x = pad.Left;
+                    y += row;
+                    row = 0;
+                }
+                c.Location = new Point(x, y);
+                x += cw;
+                row = Math.Max(row, c.Height);
             }
+            panel.Size = new Size(width, y + row + pad.Bottom);
+            arranging = false;
         }
 
-        public void BeginUpdate() => panel.SuspendLayout();
-        public void EndUpdate() { Stretch(panel.MaximumSize.Width); panel.ResumeLayout(); }
+        public void BeginUpdate() => updating++;
+        public void EndUpdate() { updating--; Arrange(); }
         void ISupportInitialize.BeginInit() { }
         void ISupportInitialize.EndInit() { }
     }
@@ -166,18 +182,22 @@ namespace DevExpress.XtraLayout
                     Controls.Remove(root.View);
                 root = value;
                 Controls.Add(root.View);
-                root.Stretch(ClientSize.Width);
+                root.View.SizeChanged += (s, e) => { if (AutoSize) Height = root.View.Height; };
+                root.Arrange(ClientSize.Width);
             }
         }
         public LayoutControlGroup AddGroup() => root.AddGroup();
         public void Clear(bool clearHiddenItems, bool disposeControls) => root.Clear(disposeControls);
-        public void BestFit() { root.Stretch(ClientSize.Width); PerformLayout(); }
+        public void BestFit() => root.Arrange(ClientSize.Width);
         public void BeginUpdate() => SuspendLayout();
-        public void EndUpdate() { root.Stretch(ClientSize.Width); ResumeLayout(); }
+        public void EndUpdate() { root.Arrange(ClientSize.Width); ResumeLayout(); }
+        // Docked at a side edge it takes the parent's width; auto-sized it takes the height of its groups.
+        public override Size GetPreferredSize(Size proposedSize)
+            => new Size(Parent != null && Dock != DockStyle.None ? Parent.ClientSize.Width : Width, root.View.Height);
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
-            root?.Stretch(ClientSize.Width);
+            root?.Arrange(ClientSize.Width);
         }
         void ISupportInitialize.BeginInit() { }
         void ISupportInitialize.EndInit() { }

@@ -109,7 +109,7 @@ namespace DevExpress.XtraBars.Ribbon
                 if (item != null)
                 {
                     var l = ItemLinks.Add(item);
-                    if (item is BarEditItem)
+                    if ((int)x.Attribute("Width") > 0)
                         l.Width = (int)x.Attribute("Width");
                 }
             }

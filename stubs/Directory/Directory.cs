@@ -104,7 +104,7 @@ namespace RalsaRex.Stubs.Directory
                 status = 500;
                 body = ex.Message;
             }
-            Console.WriteLine(ctx.Request.HttpMethod + " " + path + " -> " + status + " " + (body.Length > 60 ? body.Substring(0, 60) + "..." : body));
+            Console.WriteLine(ctx.Request.HttpMethod + " " + path + " -> " + status + " " + (body.Length > 60 ? body.Substring(0, 60) + "..." : body).Replace("\n", " "));
 
             byte[] data = Encoding.UTF8.GetBytes(body);
             ctx.Response.StatusCode = status;

@@ -366,6 +366,8 @@ namespace RalsaRex.Stubs.Station
                 cmd = "radio::" + cmd.Substring("post::".Length);
             CmdType type = RadioServerProtocol.GetType(cmd);
             Act action = cmd == "radio::request-state" ? Act.protocol : RadioServerProtocol.GetAction(cmd);
+            if (action != Act.heartbeat && action != Act.cantune)
+                Console.WriteLine(u.Name + ": " + cmd);
             string[] f = cmd.Split("::");
             string arg = cmd.Contains(" ") ? cmd.Substring(cmd.IndexOf(' ') + 1).Trim() : "";
             string a2 = f.Length > 2 ? f[2] : "", a3 = f.Length > 3 ? f[3] : "";

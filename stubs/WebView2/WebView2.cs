@@ -114,6 +114,14 @@ namespace Microsoft.Web.WebView2.WinForms
             Invalidate();
         }
 
+        // The browser window exists even while hidden: the handle follows the parent's.
+        protected override void OnParentChanged(EventArgs e)
+        {
+            base.OnParentChanged(e);
+            if (Parent != null)
+                Parent.HandleCreated += (s, a) => { if (!IsHandleCreated && !IsDisposed) CreateHandle(); };
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
