@@ -4,7 +4,7 @@
 # when the client exits. Arguments go to the client (e.g. rcforb://127.0.0.1:4525).
 # Sign in with N0CALL / remote73 (stubs/Directory/users.txt). Logs: $LOGDIR.
 cd "$(dirname "$0")"
-BIN=bin/Release
+BIN=bin
 WEB_PORT=8765
 LOGDIR=${LOGDIR:-/tmp/rcforb-standins}
 mkdir -p "$LOGDIR"

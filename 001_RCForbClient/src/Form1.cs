@@ -105,12 +105,12 @@ namespace RCForbClient
                 AudioManager.VoipDelay += (object? o, EventArgs ea) =>
                 {
                     if (o is double)
-                        audioControl1.UpdateDelay((double)o!);
+                        audioControl1.BeginInvoke(new Action(() => audioControl1.UpdateDelay((double)o!)));
                 };
                 AudioManager.AmplitudeMeter += (object? o, EventArgs ea) =>
                 {
                   if (o is float)
-                        audioControl1.AddAmplitude((float)o!, AudioManager.RaiseMicrophoneDataEvents);
+                        audioControl1.BeginInvoke(new Action(() => audioControl1.AddAmplitude((float)o!, AudioManager.RaiseMicrophoneDataEvents)));
                 };
                 AudioControl.ClearBufferRequest += (object? o, EventArgs ea) =>
                 {

@@ -79,12 +79,12 @@ namespace RalsaRex.RCF
         /// <summary>
         /// With trim, text of only whitespace counts as empty.
         /// </summary>
-        public static bool IsEmpty(this string data, bool trim = true)
+        public static bool IsEmpty(this string data, bool trim = false)
         {
             return trim ? string.IsNullOrWhiteSpace(data) : string.IsNullOrEmpty(data);
         }
 
-        public static bool IsEmpty(this object data, bool trim = true)
+        public static bool IsEmpty(this object data, bool trim = false)
         {
             return data == null || data.ToString().IsEmpty(trim);
         }

@@ -282,6 +282,7 @@ namespace DevExpress.XtraBars
                 }
                 menu = new ToolStripDropDown();
                 menu.Items.Add(new ToolStripControlHost(panel));
+                owner.Disposed += (s, e) => menu.Dispose();
             }
             menu.Show(owner, new Point(0, owner.Height));
         }
@@ -387,6 +388,8 @@ namespace DevExpress.XtraBars.Alerter
             f.Location = new Point(right ? wa.Right - f.Width : wa.Left, bottom ? wa.Bottom - f.Height : wa.Top);
             var t = new Timer { Interval = 5000 };
             t.Tick += (s, e) => { t.Dispose(); f.Close(); };
+            if (owner != null)
+                owner.Disposed += (s, e) => f.Dispose();
             f.Show(owner);
             t.Start();
         }

@@ -71,7 +71,7 @@ namespace DevExpress.XtraBars.Docking
                 dock = value;
                 var h = value == DockingStyle.Top ? System.Windows.Forms.DockStyle.Top : value == DockingStyle.Bottom ? System.Windows.Forms.DockStyle.Bottom
                     : value == DockingStyle.Left ? System.Windows.Forms.DockStyle.Left : value == DockingStyle.Right ? System.Windows.Forms.DockStyle.Right : System.Windows.Forms.DockStyle.Fill;
-                if (ParentPanel != null && ParentPanel.ControlContainer.Controls.Count > 1)
+                if (ParentPanel != null && ParentPanel.ControlContainer.Controls.OfType<DockPanel>().Count() > 1)
                     h = ParentPanel.dock == DockingStyle.Top || ParentPanel.dock == DockingStyle.Bottom ? System.Windows.Forms.DockStyle.Right
                         : h == System.Windows.Forms.DockStyle.Top ? h : System.Windows.Forms.DockStyle.Bottom;
                 else if (ParentPanel != null)
@@ -122,7 +122,7 @@ namespace DevExpress.XtraBars.Docking
             new XAttribute("Container", IsContainer), ControlContainer.Controls.OfType<DockPanel>().Reverse().OrderBy(p => ((Control)p).Dock != System.Windows.Forms.DockStyle.Fill).Select(p => p.Save()));
     }
 
-    public class DockManager : Component, ISupportInitialize
+    public class DockManager : Component
     {
         int containers;
         public DockManager() { }
@@ -216,8 +216,6 @@ namespace DevExpress.XtraBars.Docking
             p.Visibility = (DockVisibility)Enum.Parse(typeof(DockVisibility), (string)e.Attribute("Visibility"));
         }
 
-        void ISupportInitialize.BeginInit() { }
-        void ISupportInitialize.EndInit() { }
     }
 }
 
@@ -252,7 +250,7 @@ namespace DevExpress.XtraBars.Docking2010.Views.NoDocuments
 namespace DevExpress.XtraBars.Docking2010
 {
     // No documents are opened by the client; the manager only frames updates of its container.
-    public class DocumentManager : Component, ISupportInitialize
+    public class DocumentManager : Component
     {
         public DocumentManager(IContainer container) { container?.Add(this); }
         public Control ContainerControl { get; set; }
@@ -260,7 +258,5 @@ namespace DevExpress.XtraBars.Docking2010
         public List<Views.BaseView> ViewCollection { get; } = new List<Views.BaseView>();
         public void BeginUpdate() => ContainerControl?.SuspendLayout();
         public void EndUpdate() => ContainerControl?.ResumeLayout();
-        void ISupportInitialize.BeginInit() { }
-        void ISupportInitialize.EndInit() { }
     }
 }

@@ -163,14 +163,14 @@ namespace DevExpress.XtraEditors
         event EventHandler Opening;
     }
 
-    public class TextEdit : TextBox, IEditor, ISupportInitialize
+    public class TextEdit : TextBox, IEditor
     {
         RepositoryItemTextEdit props;
         public TextEdit() { Properties = new RepositoryItemTextEdit(); }
         public RepositoryItemTextEdit Properties
         {
             get => props;
-            set { props = value; props.Changed += (s, e) => Apply(); Apply(); }
+            set { props = value; props.Changed += (s, e) => { if (!IsDisposed) Apply(); }; Apply(); }
         }
         void Apply()
         {
@@ -181,11 +181,9 @@ namespace DevExpress.XtraEditors
         object IEditor.EditValue { get => Text; set => Text = value?.ToString() ?? ""; }
         event EventHandler IEditor.EditValueChanged { add { TextChanged += value; } remove { TextChanged -= value; } }
         event EventHandler IEditor.Opening { add { Enter += value; } remove { Enter -= value; } }
-        void ISupportInitialize.BeginInit() { }
-        void ISupportInitialize.EndInit() { }
     }
 
-    public class ComboBoxEdit : ComboBox, IEditor, ISupportInitialize
+    public class ComboBoxEdit : ComboBox, IEditor
     {
         RepositoryItemComboBox props;
         object value;
@@ -194,12 +192,12 @@ namespace DevExpress.XtraEditors
             Properties = new RepositoryItemComboBox();
             SelectedIndexChanged += (s, e) => { if (SelectedIndex >= 0) EditValue = SelectedItem; };
             Leave += (s, e) => { if (DropDownStyle == ComboBoxStyle.DropDown) EditValue = Text; };
-            DropDown += (s, e) => { Opening?.Invoke(this, e); Apply(); };
+            DropDown += (s, e) => { opening?.Invoke(this, e); Apply(); };
         }
         public RepositoryItemComboBox Properties
         {
             get => props;
-            set { props = value; props.Changed += (s, e) => Apply(); Apply(); }
+            set { props = value; props.Changed += (s, e) => { if (!IsDisposed) Apply(); }; Apply(); }
         }
         void Apply()
         {
@@ -238,9 +236,8 @@ namespace DevExpress.XtraEditors
             }
         }
         public event EventHandler EditValueChanged;
-        public event EventHandler Opening;
-        void ISupportInitialize.BeginInit() { }
-        void ISupportInitialize.EndInit() { }
+        EventHandler opening;
+        event EventHandler IEditor.Opening { add { opening += value; } remove { opening -= value; } }
     }
 
     public class SpinEdit : NumericUpDown, IEditor
@@ -251,14 +248,14 @@ namespace DevExpress.XtraEditors
         event EventHandler IEditor.Opening { add { Enter += value; } remove { Enter -= value; } }
     }
 
-    public class TrackBarControl : TrackBar, IEditor, ISupportInitialize
+    public class TrackBarControl : TrackBar, IEditor
     {
         RepositoryItemTrackBar props;
         public TrackBarControl() { AutoSize = false; Properties = new RepositoryItemTrackBar(); ValueChanged += (s, e) => { EditValueChanged?.Invoke(this, e); props.OnEditValueChanged(this); }; }
         public RepositoryItemTrackBar Properties
         {
             get => props;
-            set { props = value; props.Changed += (s, e) => Apply(); Apply(); }
+            set { props = value; props.Changed += (s, e) => { if (!IsDisposed) Apply(); }; Apply(); }
         }
         void Apply()
         {
@@ -270,12 +267,10 @@ namespace DevExpress.XtraEditors
         public object EditValue { get => Value; set => Value = Math.Max(Minimum, Math.Min(Maximum, Convert.ToInt32(value ?? 0))); }
         public event EventHandler EditValueChanged;
         event EventHandler IEditor.Opening { add { Enter += value; } remove { Enter -= value; } }
-        void ISupportInitialize.BeginInit() { }
-        void ISupportInitialize.EndInit() { }
     }
 
     // A read-only box with a drop-down button that opens the repository's popup control.
-    public class PopupContainerEdit : UserControl, IEditor, ISupportInitialize
+    public class PopupContainerEdit : UserControl, IEditor
     {
         readonly Button button = new Button { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft, FlatStyle = FlatStyle.Flat };
         object value;
@@ -289,14 +284,15 @@ namespace DevExpress.XtraEditors
         public object EditValue
         {
             get => value;
-            set { this.value = value; button.Text = (value?.ToString() ?? "") + " \u25BE"; EditValueChanged?.Invoke(this, EventArgs.Empty); }
+            set { this.value = value; button.Text = (value?.ToString() ?? "") + " \u25BE"; changed?.Invoke(this, EventArgs.Empty); }
         }
-        public event EventHandler EditValueChanged;
-        public event EventHandler Opening;
+        EventHandler changed, opening;
+        event EventHandler IEditor.EditValueChanged { add { changed += value; } remove { changed -= value; } }
+        event EventHandler IEditor.Opening { add { opening += value; } remove { opening -= value; } }
         public event CancelEventHandler QueryPopUp;
         void ShowPopup()
         {
-            Opening?.Invoke(this, EventArgs.Empty);
+            opening?.Invoke(this, EventArgs.Empty);
             var ce = new CancelEventArgs();
             QueryPopUp?.Invoke(this, ce);
             var content = Properties.PopupControl;
@@ -310,6 +306,7 @@ namespace DevExpress.XtraEditors
             drop.Closed += (s, e) =>
             {
                 drop.Items.Remove(host);
+                drop.Dispose();
                 var a = new CloseUpEventArgs(EditValue);
                 Properties.OnCloseUp(this, a);
                 if (a.AcceptValue)
@@ -317,30 +314,42 @@ namespace DevExpress.XtraEditors
             };
             drop.Show(this, new Point(0, Height));
         }
-        void ISupportInitialize.BeginInit() { }
-        void ISupportInitialize.EndInit() { }
     }
 
     public class PopupContainerControl : Panel { }
 
-    public class PictureEdit : PictureBox, ISupportInitialize
+    public class PictureEdit : PictureBox
     {
         public PictureEdit() { SizeMode = PictureBoxSizeMode.Zoom; }
         public RepositoryItemPictureEdit Properties { get; } = new RepositoryItemPictureEdit();
         public object EditValue { get => Image; set => Image = value as Image; }
-        void ISupportInitialize.BeginInit() { }
-        void ISupportInitialize.EndInit() { }
     }
 
     // Text may hold the suite's light HTML when AllowHtmlString is set; it is shown as plain text.
     public class LabelControl : Label
     {
         string text;
+        bool oneLine;
         public LabelControl() { AutoSize = true; Appearance = new AppearanceObject(this); }
         public AppearanceObject Appearance { get; }
         public bool AllowHtmlString { get; set; }
         public new BorderStyles BorderStyle { get; set; }
-        public override string Text { get => text; set { text = value; base.Text = AllowHtmlString ? HtmlText.Plain(value) : value; } }
+        public override string Text
+        {
+            get => text;
+            set
+            {
+                text = value;
+                base.Text = AllowHtmlString ? HtmlText.Plain(value) : value;
+                // A docked label keeps its text on one line, as wide as it needs.
+                if ((AutoSize || oneLine) && (Dock == DockStyle.Left || Dock == DockStyle.Right))
+                {
+                    AutoSize = false;
+                    oneLine = true;
+                    Width = Math.Max(MinimumSize.Width, TextRenderer.MeasureText(base.Text, Font).Width + Padding.Horizontal + 8);
+                }
+            }
+        }
     }
 
     public class SimpleButton : Button { }
@@ -393,13 +402,11 @@ namespace DevExpress.XtraEditors
 
     public class SplitterControl : Splitter { }
 
-    public class MarqueeProgressBarControl : ProgressBar, ISupportInitialize
+    public class MarqueeProgressBarControl : ProgressBar
     {
         public MarqueeProgressBarControl() { Style = ProgressBarStyle.Marquee; }
         public RepositoryItem Properties { get; } = new RepositoryItem();
         public object EditValue { get; set; }
-        void ISupportInitialize.BeginInit() { }
-        void ISupportInitialize.EndInit() { }
     }
 
     public static class XtraMessageBox

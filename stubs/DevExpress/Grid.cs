@@ -31,7 +31,6 @@ namespace DevExpress.XtraGrid
             AllowUserToAddRows = AllowUserToDeleteRows = AllowUserToResizeRows = false;
             RowHeadersVisible = false;
             SelectionMode = DataGridViewSelectionMode.FullRowSelect;
-            AutoSizeRowsMode = DataGridViewAutoSizeRowsMode.DisplayedCells;
             BackgroundColor = SystemColors.Window;
             AlternatingRowsDefaultCellStyle.BackColor = Color.FromArgb(245, 245, 250);
         }
@@ -55,6 +54,15 @@ namespace DevExpress.XtraGrid
 
         public void BeginUpdate() => SuspendLayout();
         public void EndUpdate() => ResumeLayout();
+
+        // Enter goes to the view's key handlers instead of moving to the next row.
+        protected override bool ProcessDialogKey(Keys keyData)
+        {
+            if (keyData != Keys.Enter || !(MainView is GridView v))
+                return base.ProcessDialogKey(keyData);
+            v.OnKeyDown(new KeyEventArgs(keyData));
+            return true;
+        }
 
         public void ExportToCsv(string file) => File.WriteAllLines(file, Export().Select(r => string.Join(",", r.Select(v => "\"" + v.Replace("\"", "\"\"") + "\""))));
 
@@ -112,8 +120,7 @@ namespace DevExpress.XtraGrid.Columns
             c.HeaderText = caption;
             c.Visible = visible;
             c.MinimumWidth = Math.Max(2, minWidth);
-            if (width > 0)
-                c.Width = Math.Max(width, c.MinimumWidth);
+            c.Width = Math.Max(width > 0 ? width : c.Width, c.MinimumWidth);
             c.DefaultCellStyle.Font = View.FontOf(AppearanceCell.FontSizeDelta);
             c.HeaderCell.Style.Font = View.FontOf(AppearanceHeader.FontSizeDelta - View.Appearance.Row.FontSizeDelta);
         }
@@ -138,7 +145,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
     public class OptionsViewInfo { public bool ShowGroupPanel, EnableAppearanceOddRow, RowAutoHeight; }
     public class OptionsBehaviorInfo { public bool Editable, ReadOnly; public DefaultBoolean AllowAddRows, AllowDeleteRows; }
-    public class OptionsSelectionInfo { public bool EnableAppearanceFocusedCell, EnableAppearanceFocusedRow; }
+    public class OptionsSelectionInfo { public bool EnableAppearanceFocusedCell, EnableAppearanceFocusedRow = true; }
     public class OptionsFindInfo { public bool AllowFindPanel; }
 
     public class GridColumnCollection : List<GridColumn>
@@ -208,7 +215,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         public OptionsSelectionInfo OptionsSelection { get; } = new OptionsSelectionInfo();
         public OptionsFindInfo OptionsFind { get; } = new OptionsFindInfo();
         public DrawFocusRectStyle FocusRectStyle { get; set; }
-        public Padding UserCellPadding { get => grid?.DefaultCellStyle.Padding ?? Padding.Empty; set { if (grid != null) grid.DefaultCellStyle.Padding = value; } }
+        public Padding UserCellPadding { get => grid.DefaultCellStyle.Padding; set { grid.DefaultCellStyle.Padding = value; FitRows(); } }
 
         public event PopupMenuShowingEventHandler PopupMenuShowing;
         public event RowClickEventHandler RowClick;
@@ -221,13 +228,15 @@ namespace DevExpress.XtraGrid.Views.Grid
             set
             {
                 grid = value;
-                grid.DataBindingComplete += (s, e) => { foreach (var c in Columns) c.Apply(); };
+                grid.DataBindingComplete += (s, e) => LayoutChanged();
                 grid.CellFormatting += Grid_CellFormatting;
                 grid.CellMouseClick += (s, e) => Clicked(e, 1);
                 grid.CellMouseDoubleClick += (s, e) => Clicked(e, 2);
-                grid.KeyDown += (s, e) => KeyDown?.Invoke(this, e);
+                grid.KeyDown += (s, e) => OnKeyDown(e);
             }
         }
+
+        internal void OnKeyDown(KeyEventArgs e) => KeyDown?.Invoke(this, e);
 
         internal void Bind(DataTable t)
         {
@@ -292,7 +301,18 @@ namespace DevExpress.XtraGrid.Views.Grid
             grid.DefaultCellStyle.Font = FontOf(0);
             foreach (var c in Columns)
                 c.Apply();
+            FitRows();
             grid.Invalidate();
+        }
+
+        // Rows as high as the largest cell font with the cell padding.
+        void FitRows()
+        {
+            int h = grid.Columns.Cast<DataGridViewColumn>().Select(c => (c.DefaultCellStyle.Font ?? grid.DefaultCellStyle.Font ?? grid.Font).Height)
+                .DefaultIfEmpty(grid.Font.Height).Max() + grid.DefaultCellStyle.Padding.Vertical + 8;
+            grid.RowTemplate.Height = h;
+            foreach (DataGridViewRow r in grid.Rows)
+                r.Height = h;
         }
 
         internal Font FontOf(int delta)
@@ -314,14 +334,17 @@ namespace DevExpress.XtraGrid.Views.Grid
                 e.Value = col.DisplayFormat.Apply(e.Value);
                 e.FormattingApplied = true;
             }
-            if (RowStyle == null)
-                return;
             var a = new RowStyleEventArgs(e.RowIndex);
-            RowStyle(this, a);
+            RowStyle?.Invoke(this, a);
             if (!a.Appearance.BackColor.IsEmpty)
                 e.CellStyle.BackColor = a.Appearance.BackColor;
             if (!a.Appearance.ForeColor.IsEmpty)
                 e.CellStyle.ForeColor = a.Appearance.ForeColor;
+            if (!OptionsSelection.EnableAppearanceFocusedRow)
+            {
+                e.CellStyle.SelectionBackColor = e.CellStyle.BackColor.IsEmpty ? grid.DefaultCellStyle.BackColor : e.CellStyle.BackColor;
+                e.CellStyle.SelectionForeColor = e.CellStyle.ForeColor.IsEmpty ? grid.DefaultCellStyle.ForeColor : e.CellStyle.ForeColor;
+            }
         }
 
         void Clicked(DataGridViewCellMouseEventArgs e, int clicks)

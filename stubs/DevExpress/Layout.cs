@@ -46,6 +46,7 @@ namespace DevExpress.XtraLayout
     public class LayoutControlItem : BaseLayoutItem
     {
         Control control;
+        internal int NaturalWidth;
         internal override Control View => control;
         public Control Control
         {
@@ -56,6 +57,7 @@ namespace DevExpress.XtraLayout
                 int i = g?.Items.IndexOf(this) ?? -1;
                 g?.Remove(this);
                 control = value;
+                NaturalWidth = value == null ? 0 : Math.Max(value.PreferredSize.Width, value.MinimumSize.Width);
                 g?.Insert(i, this);
             }
         }
@@ -128,7 +130,8 @@ namespace DevExpress.XtraLayout
 
         void Changed(object sender, EventArgs e) => Arrange();
 
-        // Vertical groups stack their items at the full width; horizontal ones put them in rows at their own width.
+        // Vertical groups stack their items at the full width; horizontal ones put them in rows of equal columns
+        // as wide as the widest item needs.
         internal void Arrange(int w = -1)
         {
             if (w >= 0)
@@ -138,16 +141,18 @@ namespace DevExpress.XtraLayout
             arranging = true;
             var pad = panel.Padding;
             int inner = width - pad.Horizontal, x = pad.Left, y = pad.Top, row = 0;
-            foreach (var i in Items.Where(i => i.View != null && i.Visibility != LayoutVisibility.Never))
+            var shown = Items.Where(i => i.View != null && i.Visibility != LayoutVisibility.Never).ToList();
+            int cols = DefaultLayoutType == LayoutType.Vertical ? 1 : Math.Max(1, Math.Min(shown.Count, inner / Math.Max(1, shown.Select(i => (i as LayoutControlItem)?.NaturalWidth ?? inner).DefaultIfEmpty(1).Max())));
+            foreach (var i in shown)
             {
                 var c = i.View;
                 var g = i as LayoutControlGroup;
-                int cw = DefaultLayoutType == LayoutType.Vertical ? inner : Math.Min(inner, g != null ? inner : Math.Max(c.PreferredSize.Width, c.MinimumSize.Width));
+                int cw = inner / cols;
                 if (g != null)
                     g.Arrange(cw);
                 else
                     c.Width = cw;
-                if (DefaultLayoutType == LayoutType.Vertical || x + cw > width - pad.Right && x > pad.Left)
+                if (x + cw > width - pad.Right && x > pad.Left)
                 {
                     x = pad.Left;
                     y += row;

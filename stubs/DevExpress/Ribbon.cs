@@ -30,7 +30,7 @@ namespace DevExpress.XtraBars.Ribbon
         }
     }
 
-    public class RibbonControl : Panel, ISupportInitialize
+    public class RibbonControl : Panel
     {
         readonly TabControl tabs = new TabControl { Dock = DockStyle.Fill };
         readonly FlowLayoutPanel top = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 30, WrapContents = false };
@@ -79,8 +79,6 @@ namespace DevExpress.XtraBars.Ribbon
                 tabs.SelectedTab = p;
         }
 
-        void ISupportInitialize.BeginInit() { }
-        void ISupportInitialize.EndInit() { }
     }
 
     public class RibbonPageCollection : List<RibbonPage>

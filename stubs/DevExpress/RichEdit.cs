@@ -73,7 +73,6 @@ namespace DevExpress.XtraRichEdit
         public RichEditViews Views { get; } = new RichEditViews();
         public RichEditViewType ActiveViewType { get; set; }
         public DocumentLayoutUnit LayoutUnit { get; set; }
-        public void ScrollToCaret() { SelectionStart = Document.CaretPosition.ToInt(); base.ScrollToCaret(); }
     }
 }
 
@@ -118,11 +117,10 @@ namespace DevExpress.XtraRichEdit.API.Native
     public class Document
     {
         readonly XtraRichEdit.RichEditControl box;
-        int caret;
         internal Document(XtraRichEdit.RichEditControl box) { this.box = box; Hyperlinks = new HyperlinkCollection(this); }
         public HyperlinkCollection Hyperlinks { get; }
         public DocumentRange Range => new DocumentRange(0, box.TextLength);
-        public DocumentPosition CaretPosition { get => new DocumentPosition(caret); set => caret = value.ToInt(); }
+        public DocumentPosition CaretPosition { get => new DocumentPosition(box.SelectionStart); set => box.Select(value.ToInt(), 0); }
         public void BeginUpdate() => box.SuspendLayout();
         public void EndUpdate() => box.ResumeLayout();
         public string GetText(DocumentRange r) => box.Text.Substring(r.Start.ToInt(), r.Length);
@@ -179,7 +177,6 @@ namespace DevExpress.XtraRichEdit.API.Native
                         break;
                 }
             }
-            caret = box.TextLength;
         }
     }
 }

@@ -108,6 +108,7 @@ namespace DevExpress.Utils.Menu
                 var item = i;
                 m.Items.Add(i.Caption, null, (s, e) => item.OnClick());
             }
+            m.Closed += (s, e) => c.BeginInvoke(new Action(m.Dispose));
             m.Show(c, p);
         }
     }

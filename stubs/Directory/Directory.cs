@@ -66,6 +66,7 @@ namespace RalsaRex.Stubs.Directory
         {
             string path = ctx.Request.Url.AbsolutePath;
             string body = "";
+            byte[] file = null;
             string type = "text/plain";
             int status = 200;
             try
@@ -86,11 +87,12 @@ namespace RalsaRex.Stubs.Directory
                 }
                 else
                 {
-                    string file = Path.GetFullPath(Path.Combine(_dataPath, "www", path.TrimStart('/')));
-                    if (file.StartsWith(Path.GetFullPath(Path.Combine(_dataPath, "www"))) && File.Exists(file))
+                    string name = Path.GetFullPath(Path.Combine(_dataPath, "www", path.TrimStart('/')));
+                    if (name.StartsWith(Path.GetFullPath(Path.Combine(_dataPath, "www"))) && File.Exists(name))
                     {
-                        body = File.ReadAllText(file);
-                        type = file.EndsWith(".html") ? "text/html" : "text/plain";
+                        file = File.ReadAllBytes(name);
+                        body = name;
+                        type = name.EndsWith(".html") ? "text/html" : name.EndsWith(".txt") ? "text/plain" : "application/octet-stream";
                     }
                     else
                     {
@@ -106,7 +108,7 @@ namespace RalsaRex.Stubs.Directory
             }
             Console.WriteLine(ctx.Request.HttpMethod + " " + path + " -> " + status + " " + (body.Length > 60 ? body.Substring(0, 60) + "..." : body).Replace("\n", " "));
 
-            byte[] data = Encoding.UTF8.GetBytes(body);
+            byte[] data = file ?? Encoding.UTF8.GetBytes(body);
             ctx.Response.StatusCode = status;
             ctx.Response.ContentType = type + "; charset=utf-8";
             ctx.Response.ContentLength64 = data.Length;

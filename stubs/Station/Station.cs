@@ -107,7 +107,7 @@ namespace RalsaRex.Stubs.Station
         }
 
         /// <summary>
-        /// Publishes the station to the directory now and again every 5 minutes, so that it stays
+        /// Publishes the station to the directory now and again every minute, so that it stays
         /// listed; the API key comes from the owner's login.
         /// </summary>
         static void Publish(OrbProfile p, string user, string pass)
@@ -119,7 +119,7 @@ namespace RalsaRex.Stubs.Station
                     p.APIKey = msg.Substring(msg.IndexOf(',') + 1).Trim();
                 bool ok = p.APIKey != "" && Publishing.Publish(p, out msg);
                 Console.WriteLine("publish: " + msg.Split('\n')[0]);
-                Thread.Sleep(ok ? 300000 : 5000);
+                Thread.Sleep(ok ? 60000 : 5000);
             }
         }
 
@@ -575,7 +575,7 @@ namespace RalsaRex.Stubs.Station
             }
             if (action == Act.ban_user)
                 _banned.Add(target.ToLower());
-            Chat(null, _name, by.Name + ": " + action + " " + target);
+            Chat(null, _name, by.Name + ": " + action.ToString().Replace("_", " ") + " " + target);
         }
     }
 }

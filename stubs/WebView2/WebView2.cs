@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
@@ -125,7 +126,8 @@ namespace Microsoft.Web.WebView2.WinForms
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            TextRenderer.DrawText(e.Graphics, string.Join("\n", shown), Font, ClientRectangle, Color.DimGray, TextFormatFlags.Bottom | TextFormatFlags.WordBreak);
+            int n = Math.Max(1, ClientSize.Height / Font.Height);
+            TextRenderer.DrawText(e.Graphics, string.Join("\n", shown.Skip(Math.Max(0, shown.Count - n))), Font, ClientRectangle, Color.DimGray, TextFormatFlags.Left);
         }
 
         void ISupportInitialize.BeginInit() { }
