@@ -366,6 +366,7 @@ namespace DevExpress.XtraEditors
         public ListBoxControl() { Appearance = new AppearanceObject(this); }
         public AppearanceObject Appearance { get; }
         public object GetItem(int index) => index >= 0 && index < Items.Count ? Items[index] : null;
+        protected override void OnMouseUp(MouseEventArgs e) { base.OnMouseUp(e); if (e.Button == MouseButtons.Right) OnMouseClick(e); }
         void ISupportInitialize.BeginInit() { }
         void ISupportInitialize.EndInit() { }
     }
