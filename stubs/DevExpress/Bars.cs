@@ -61,7 +61,8 @@ namespace DevExpress.XtraBars
         {
             var b = new Button { AutoSize = true, FlatStyle = FlatStyle.Flat };
             b.FlatAppearance.BorderSize = 0;
-            b.Click += (s, e) => OnClick();
+            // A menu closes before the command runs (it may open a dialog).
+            b.Click += (s, e) => { (b.Parent?.Parent as ToolStripDropDown)?.Close(); OnClick(); };
             return b;
         }
 
@@ -190,7 +191,12 @@ namespace DevExpress.XtraBars
         public event EventHandler EditValueChanged;
         public event ItemCancelEventHandler ShowingEditor;
 
-        internal override Control MakeView() => new Panel { Margin = new Padding(2) };
+        internal override Control MakeView()
+        {
+            var p = new Panel { Margin = new Padding(2) };
+            p.ControlAdded += (s, e) => e.Control.FontChanged += (a, b) => UpdateView(p);
+            return p;
+        }
 
         internal override void UpdateView(Control c)
         {
@@ -269,21 +275,25 @@ namespace DevExpress.XtraBars
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => links.GetEnumerator();
 
         ToolStripDropDown menu;
+        ToolStripControlHost menuHost;
         internal void ShowMenu(Control owner)
         {
             if (menu == null)
             {
-                var panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, WrapContents = false };
+                var panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, WrapContents = false, Font = owner.Font };
                 foreach (var l in links)
                 {
                     var v = l.Item.CreateView();
                     v.Click += (s, e) => menu.Close();
                     panel.Controls.Add(v);
                 }
-                menu = new ToolStripDropDown();
-                menu.Items.Add(new ToolStripControlHost(panel));
+                menu = new ToolStripDropDown { Padding = Padding.Empty };
+                menuHost = new ToolStripControlHost(panel) { Margin = Padding.Empty, Padding = Padding.Empty };
+                menu.Items.Add(menuHost);
                 owner.Disposed += (s, e) => menu.Dispose();
             }
+            // Sized by hand: Mono's host doesn't follow an AutoSize control.
+            menuHost.Control.Size = menuHost.Control.PreferredSize;
             menu.Show(owner, new Point(0, owner.Height));
         }
     }

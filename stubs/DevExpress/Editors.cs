@@ -192,7 +192,13 @@ namespace DevExpress.XtraEditors
             Properties = new RepositoryItemComboBox();
             SelectedIndexChanged += (s, e) => { if (SelectedIndex >= 0) EditValue = SelectedItem; };
             Leave += (s, e) => { if (DropDownStyle == ComboBoxStyle.DropDown) EditValue = Text; };
-            DropDown += (s, e) => { opening?.Invoke(this, e); Apply(); };
+            // Drawn by hand so that a value missing from the list still shows, as in the real editor.
+            DrawMode = DrawMode.OwnerDrawFixed;
+            DrawItem += (s, e) =>
+            {
+                e.DrawBackground();
+                TextRenderer.DrawText(e.Graphics, e.Index < 0 ? value?.ToString() : GetItemText(Items[e.Index]), e.Font, e.Bounds, e.ForeColor, TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+            };
         }
         public RepositoryItemComboBox Properties
         {
@@ -222,6 +228,7 @@ namespace DevExpress.XtraEditors
                 SelectedIndex = i;
             else
                 Text = v?.ToString() ?? "";
+            Invalidate();
         }
         public object EditValue
         {
@@ -238,6 +245,13 @@ namespace DevExpress.XtraEditors
         public event EventHandler EditValueChanged;
         EventHandler opening;
         event EventHandler IEditor.Opening { add { opening += value; } remove { opening -= value; } }
+        // Raised before Mono opens the list, so that a list filled here is shown at once.
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            opening?.Invoke(this, e);
+            Apply();
+            base.OnMouseDown(e);
+        }
     }
 
     public class SpinEdit : NumericUpDown, IEditor
@@ -300,6 +314,8 @@ namespace DevExpress.XtraEditors
                 return;
             var size = Properties.PopupFormSize.IsEmpty ? content.Size : Properties.PopupFormSize;
             content.Size = size;
+            content.Font = Font;
+            content.Visible = true;
             var host = new ToolStripControlHost(content) { AutoSize = false, Size = size, Margin = Padding.Empty };
             var drop = new ToolStripDropDown { Padding = Padding.Empty };
             drop.Items.Add(host);
@@ -307,12 +323,17 @@ namespace DevExpress.XtraEditors
             {
                 drop.Items.Remove(host);
                 drop.Dispose();
+                // Kept, hidden, in the form so that it is disposed with it (Mono's finalizers fail after exit).
+                content.Visible = false;
+                FindForm()?.Controls.Add(content);
                 var a = new CloseUpEventArgs(EditValue);
                 Properties.OnCloseUp(this, a);
                 if (a.AcceptValue)
                     EditValue = a.Value;
             };
-            drop.Show(this, new Point(0, Height));
+            // Opens upwards when there is no room below, as the real popup does.
+            bool up = PointToScreen(new Point(0, Height + size.Height)).Y > Screen.FromControl(this).WorkingArea.Bottom;
+            drop.Show(this, new Point(0, up ? -size.Height : Height));
         }
     }
 
@@ -352,7 +373,19 @@ namespace DevExpress.XtraEditors
         }
     }
 
-    public class SimpleButton : Button { }
+    // Mono's Button drops a caption that doesn't fit its inner margins (a docked 21px button); this one always centres it.
+    public class SimpleButton : Button
+    {
+        bool painting;
+        public override string Text { get => painting ? "" : base.Text; set => base.Text = value; }
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            painting = true;
+            base.OnPaint(e);
+            painting = false;
+            TextRenderer.DrawText(e.Graphics, Text, Font, ClientRectangle, Enabled ? ForeColor : SystemColors.GrayText, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+        }
+    }
 
     public class CheckButton : CheckBox
     {
