@@ -204,23 +204,7 @@ namespace RalsaRex.RCF
         /// </summary>
         public byte[] Read(int timeout)
         {
-            try
-            {
-                DateTime start = DateTime.Now;
-                while (_port.IsOpen && _port.BytesToRead < 1 && (DateTime.Now - start).TotalMilliseconds < timeout)
-                    Thread.Sleep(5);
-                int n = _port.IsOpen ? _port.BytesToRead : 0;
-                if (n < 1)
-                    return null;
-                byte[] data = new byte[n];
-                n = _port.Read(data, 0, n);
-                Array.Resize(ref data, n);
-                return data;
-            }
-            catch (Exception)
-            {
-                return null;
-            }
+            return ReadWaiting(1, int.MaxValue, timeout);
         }
 
         /// <summary>
@@ -228,12 +212,17 @@ namespace RalsaRex.RCF
         /// </summary>
         public byte[] Read(int count, int timeout)
         {
+            return ReadWaiting(count, count, timeout);
+        }
+
+        private byte[] ReadWaiting(int wait, int max, int timeout)
+        {
             try
             {
                 DateTime start = DateTime.Now;
-                while (_port.IsOpen && _port.BytesToRead < count && (DateTime.Now - start).TotalMilliseconds < timeout)
+                while (_port.IsOpen && _port.BytesToRead < wait && (DateTime.Now - start).TotalMilliseconds < timeout)
                     Thread.Sleep(5);
-                int n = _port.IsOpen ? Math.Min(count, _port.BytesToRead) : 0;
+                int n = _port.IsOpen ? Math.Min(max, _port.BytesToRead) : 0;
                 if (n < 1)
                     return null;
                 byte[] data = new byte[n];
