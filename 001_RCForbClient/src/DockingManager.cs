@@ -18,6 +18,10 @@ namespace RCForbClient
 
 		public static readonly string DockingCurrentLayoutFile;
 
+		private static bool cwPaddleHooked;
+
+		private static CwKeyingControl currentCwControl;
+
 		public static void SaveDockingLayout(DockManager dm)
 		{
 			dm.SaveLayoutToXml(DockingCurrentLayoutFile);
@@ -223,6 +227,7 @@ namespace RCForbClient
 			{
 				CwKeyingControl ccw = new CwKeyingControl();
 				ccw.Dock = DockStyle.Fill;
+				currentCwControl = ccw;
 				// Typed text is sent as a message only while a radio is connected. Otherwise it is
 				// dropped.
 				ccw.SendCWString += delegate (object o, EventArgs e)
@@ -249,48 +254,53 @@ namespace RCForbClient
 				// Paddle input goes one of two ways. If the radio supports raw CW, each element is
 				// sent as it is decoded. Otherwise whole decoded characters are sent, which is
 				// handled in CharDecoded.
-				CwPaddleDecoder.ElementDecoded += delegate (object o, EventArgs e)
+				if (!cwPaddleHooked)
 				{
-					if (DeviceManager.IsRadioConnected && DeviceManager.RadioClient.SupportsRawCW())
+					cwPaddleHooked = true;
+					CwPaddleDecoder.ElementDecoded += delegate (object o, EventArgs e)
 					{
-						EnsureClientCwSpeedBeforeSend(DeviceManager.RadioClient);
-						DeviceManager.RadioClient.SendRawCW(o.ToString());
-					}
-				};
-				CwPaddleDecoder.CharDecoded += delegate (object o, EventArgs e)
-				{
-					if (DeviceManager.IsRadioConnected && !DeviceManager.RadioClient.SupportsRawCW())
+						if (DeviceManager.IsRadioConnected && DeviceManager.RadioClient.SupportsRawCW())
+						{
+							EnsureClientCwSpeedBeforeSend(DeviceManager.RadioClient);
+							DeviceManager.RadioClient.SendRawCW(o.ToString());
+						}
+					};
+					CwPaddleDecoder.CharDecoded += delegate (object o, EventArgs e)
 					{
-						EnsureClientCwSpeedBeforeSend(DeviceManager.RadioClient);
-						DeviceManager.RadioClient.SetMessage("CW", o.ToString());
-					}
-					// The decoder may raise this event off the UI thread, so the echo is
-					// marshalled onto the control's thread.
-					ccw.BeginInvokeIfRequired(delegate
+						if (DeviceManager.IsRadioConnected && !DeviceManager.RadioClient.SupportsRawCW())
+						{
+							EnsureClientCwSpeedBeforeSend(DeviceManager.RadioClient);
+							DeviceManager.RadioClient.SetMessage("CW", o.ToString());
+						}
+						// The decoder may raise this event off the UI thread, so the echo is
+						// marshalled onto the control's thread.
+						CwKeyingControl cw = currentCwControl;
+						cw.BeginInvokeIfRequired(delegate
+						{
+							cw.AppendSentChar(o.ToString());
+						});
+					};
+					// Straight-key keying needs raw CW. Without a connected radio that supports it,
+					// each key-down shows the message and keying is not forwarded.
+					CwPaddleDecoder.KeyOn += delegate (object o, EventArgs e)
 					{
-						ccw.AppendSentChar(o.ToString());
-					});
-				};
-				// Straight-key keying needs raw CW. Without a connected radio that supports it,
-				// each key-down shows the message and keying is not forwarded.
-				CwPaddleDecoder.KeyOn += delegate (object o, EventArgs e)
-				{
-					if (DeviceManager.IsRadioConnected && DeviceManager.RadioClient.SupportsRawCW())
+						if (DeviceManager.IsRadioConnected && DeviceManager.RadioClient.SupportsRawCW())
+						{
+							DeviceManager.RadioClient.SendRawKEY(true, Convert.ToDouble(o));
+						}
+						else
+						{
+							SystemMessageDialog.ShowMessageSafe(f, "Not Supported", "Straight Key not supported on remote.");
+						}
+					};
+					CwPaddleDecoder.KeyOff += delegate (object o, EventArgs e)
 					{
-						DeviceManager.RadioClient.SendRawKEY(true, Convert.ToDouble(o));
-					}
-					else
-					{
-						SystemMessageDialog.ShowMessageSafe(f, "Not Supported", "Straight Key not supported on remote.");
-					}
-				};
-				CwPaddleDecoder.KeyOff += delegate (object o, EventArgs e)
-				{
-					if (DeviceManager.IsRadioConnected && DeviceManager.RadioClient.SupportsRawCW())
-					{
-						DeviceManager.RadioClient.SendRawKEY(false, Convert.ToDouble(o));
-					}
-				};
+						if (DeviceManager.IsRadioConnected && DeviceManager.RadioClient.SupportsRawCW())
+						{
+							DeviceManager.RadioClient.SendRawKEY(false, Convert.ToDouble(o));
+						}
+					};
+				}
 				dockPanelFromID.ControlContainer.Controls.Add(ccw);
 				ccw.Visible = true;
 				ccw.CreateControl();
