@@ -68,7 +68,7 @@ namespace RCForbClient
             // CAT may not share a port with the K3 terminal while the K3 terminal is on. The ports
             // are compared by the text of their ribbon edit values, while the message shows the
             // stored SerialK3_Port.
-            if (barToggleSwitchItemK3Remote.Checked && barEditItemSerialCAT.EditValue.ToString() == barEditItemK3Remote.EditValue.ToString())
+            if (barToggleSwitchItemSerialCAT.Checked && barToggleSwitchItemK3Remote.Checked && barEditItemSerialCAT.EditValue.ToString() == barEditItemK3Remote.EditValue.ToString())
             {
                 barToggleSwitchItemSerialCAT.SetChecked(false, barToggleSwitchItemSerialCAT_CheckedChanged);
                 XtraMessageBox.Show(this, $"Before enabling External CAT support, please fix the following conflict:\nElecraft K3-Terminal is using the selected com port ({DeviceManager.SerialK3_Port})", "Config Conflict Detected");
@@ -92,7 +92,7 @@ namespace RCForbClient
 
             // This follows the same rule as CAT: the ORB device may not take the port an enabled
             // K3 terminal uses.
-            if (barToggleSwitchItemK3Remote.Checked && barEditItemOrbDevice.EditValue.ToString() == barEditItemK3Remote.EditValue.ToString())
+            if (barToggleSwitchItemOrbDevice.Checked && barToggleSwitchItemK3Remote.Checked && barEditItemOrbDevice.EditValue.ToString() == barEditItemK3Remote.EditValue.ToString())
             {
                 barToggleSwitchItemOrbDevice.SetChecked(false, barToggleSwitchItemOrbDevice_CheckedChanged);
                 XtraMessageBox.Show(this, $"Before enabling ORB Control Device, please fix the following conflict:\nElecraft K3-Terminal is using the selected com port ({DeviceManager.SerialK3_Port})", "Config Conflict Detected");
@@ -138,7 +138,7 @@ namespace RCForbClient
 
             // The same check runs in the other direction, so whichever of ORB and K3 is enabled
             // second is refused when both name the same port.
-            if (barToggleSwitchItemOrbDevice.Checked && barEditItemK3Remote.EditValue.ToString() == barEditItemOrbDevice.EditValue.ToString())
+            if (barToggleSwitchItemK3Remote.Checked && barToggleSwitchItemOrbDevice.Checked && barEditItemK3Remote.EditValue.ToString() == barEditItemOrbDevice.EditValue.ToString())
             {
                 barToggleSwitchItemK3Remote.SetChecked(false, barToggleSwitchItemK3Remote_CheckedChanged);
                 XtraMessageBox.Show(this, $"Before enabling Elecraft K3-Remote, please fix the following conflict:\nORB Control Device is using the selected com port ({DeviceManager.OrbDevicePort})", "Config Conflict Detected");
