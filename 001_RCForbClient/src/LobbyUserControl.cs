@@ -305,7 +305,7 @@ namespace RCForbClient
                 // grid filter, so a count can be smaller than the number of rows shown. The
                 // seconds value is turned into text for the expression, so its format must stay
                 // parsable by DataTable.Compute.
-                o = dt.Compute("Count(LastOnline)", "LastOnline > " + (DateTime.Now.TotalSeconds(0) - 600.0).ToString());
+                o = dt.Compute("Count(LastOnline)", "LastOnline > " + (DateTime.Now.TotalSeconds(0) - 600.0).ToString(System.Globalization.CultureInfo.InvariantCulture));
                 str_stat = "Online: " + o.ToString();
                 // The caption of the active filter is bolded; this relies on AllowHtmlText being
                 // enabled on each status item.
@@ -313,25 +313,25 @@ namespace RCForbClient
                     str_stat = "<b>" + str_stat + "</b>";
                 barStaticItemOnline.Caption = str_stat;
 
-                o = dt.Compute("Count(ClubMode)", "ClubMode = 1 AND LastOnline > " + (DateTime.Now.TotalSeconds(0) - 600.0).ToString());
+                o = dt.Compute("Count(ClubMode)", "ClubMode = 1 AND LastOnline > " + (DateTime.Now.TotalSeconds(0) - 600.0).ToString(System.Globalization.CultureInfo.InvariantCulture));
                 str_stat = "Clubs: " + o.ToString();
                 if (_lastSelectedFilter == "Clubs")
                     str_stat = "<b>" + str_stat + "</b>";
                 barStaticItemClubs.Caption = str_stat;
 
-                o = dt.Compute("Count(ClubMode)", "ClubMode = 0 AND LastOnline > " + (DateTime.Now.TotalSeconds(0) - 600.0).ToString());
+                o = dt.Compute("Count(ClubMode)", "ClubMode = 0 AND LastOnline > " + (DateTime.Now.TotalSeconds(0) - 600.0).ToString(System.Globalization.CultureInfo.InvariantCulture));
                 str_stat = "Non-Clubs: " + o.ToString();
                 if (_lastSelectedFilter == "Non-Clubs")
                     str_stat = "<b>" + str_stat + "</b>";
                 barStaticItemNonClubs.Caption = str_stat;
 
-                o = dt.Compute("Count(CanTransmit)", "CanTransmit = 0 AND LastOnline > " + (DateTime.Now.TotalSeconds(0) - 600.0).ToString());
+                o = dt.Compute("Count(CanTransmit)", "CanTransmit = 0 AND LastOnline > " + (DateTime.Now.TotalSeconds(0) - 600.0).ToString(System.Globalization.CultureInfo.InvariantCulture));
                 str_stat = "RX: " + o.ToString();
                 if (_lastSelectedFilter == "RX")
                     str_stat = "<b>" + str_stat + "</b>";
                 barStaticItemRX.Caption = str_stat;
 
-                o = dt.Compute("Count(CanTransmit)", "CanTransmit = 1 AND LastOnline > " + (DateTime.Now.TotalSeconds(0) - 600.0).ToString());
+                o = dt.Compute("Count(CanTransmit)", "CanTransmit = 1 AND LastOnline > " + (DateTime.Now.TotalSeconds(0) - 600.0).ToString(System.Globalization.CultureInfo.InvariantCulture));
                 str_stat = "TX: " + o.ToString();
                 if (_lastSelectedFilter == "TX")
                     str_stat = "<b>" + str_stat + "</b>";
