@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.IO.Compression;
 using System.Threading.Tasks;
@@ -45,17 +46,33 @@ namespace RalsaRex.API
 
         public static async void CompressDirectory(string sInDir, string sOutFile, ProgressDelegate progress)
         {
-            await Task.Run(() => {
-                ZipFile.CreateFromDirectory(sInDir, sOutFile);
-            });
+            try
+            {
+                await Task.Run(() => {
+                    ZipFile.CreateFromDirectory(sInDir, sOutFile);
+                });
+                if (progress != null) progress("Compression complete: " + sOutFile);
+            }
+            catch (Exception ex)
+            {
+                if (progress != null) progress("Compression failed: " + ex.Message);
+            }
         }
 
         public static async void DecompressToDirectory(string sCompressedFile, string sDir, ProgressDelegate progress)
         {
-            await Task.Run(() =>
+            try
             {
-                ZipFile.ExtractToDirectory(sCompressedFile, sDir);
-            });
+                await Task.Run(() =>
+                {
+                    ZipFile.ExtractToDirectory(sCompressedFile, sDir);
+                });
+                if (progress != null) progress("Decompression complete: " + sDir);
+            }
+            catch (Exception ex)
+            {
+                if (progress != null) progress("Decompression failed: " + ex.Message);
+            }
         }
     }
 }
