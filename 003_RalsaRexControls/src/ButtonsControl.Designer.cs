@@ -67,7 +67,7 @@ namespace RalsaRex.Controls
                         li.Name = s + i.ToString();
                         var btn = new CheckButton
                         {
-                            AllowHtmlDraw = DefaultBoolean.False,
+                            AllowHtmlDraw = DefaultBoolean.True,
                             AllowFocus = false,
                             Name = s + i.ToString(),
                             Checked = false,
@@ -195,7 +195,7 @@ namespace RalsaRex.Controls
                     else
                     {
                         itemInSameRow = items[curItemIndex - colCount] as LayoutControlItem;
-                        items[curItemIndex].RestoreFromCustomization(itemInSameRow, InsertType.Right);
+                        items[curItemIndex].RestoreFromCustomization(itemInSameRow, InsertType.Bottom);
                     }
                 }
             }

@@ -392,6 +392,8 @@ namespace DevExpress.XtraEditors
         public CheckButton() { Appearance = System.Windows.Forms.Appearance.Button; TextAlign = ContentAlignment.MiddleCenter; }
         public DefaultBoolean AllowHtmlDraw { get; set; }
         public bool AllowFocus { get; set; }
+        // With AllowHtmlDraw the caption's light HTML (e.g. <b><u>) is drawn, here as plain text.
+        public override string Text { get => base.Text; set => base.Text = AllowHtmlDraw == DefaultBoolean.True ? HtmlText.Plain(value) : value; }
     }
 
     public class ListBoxControl : ListBox, ISupportInitialize

@@ -39,8 +39,9 @@ namespace DevExpress.XtraLayout
         public LayoutVisibility Visibility { get => visibility; set { visibility = value; if (View != null) View.Visible = value != LayoutVisibility.Never; Group?.Arrange(); } }
         public void HideToCustomization() => Group?.Remove(this);
         public void RestoreFromCustomization(LayoutControlGroup group) => group.Insert(group.Items.Count, this);
+        // Below an item means the next row, which in these flowing rows comes after every item placed so far.
         public void RestoreFromCustomization(BaseLayoutItem near, InsertType type)
-            => near.Group.Insert(near.Group.Items.IndexOf(near) + (type == InsertType.Right || type == InsertType.Bottom ? 1 : 0), this);
+            => near.Group.Insert(type == InsertType.Bottom ? near.Group.Items.Count : near.Group.Items.IndexOf(near) + (type == InsertType.Right ? 1 : 0), this);
     }
 
     public class LayoutControlItem : BaseLayoutItem
