@@ -19,7 +19,6 @@ namespace RalsaRex.Controls
         private int x;
         private float y1;
         private float lineHeight;
-        private volatile bool _invalidated;
         private IContainer components;
         private object insertPosLock = new object();
         private float[] _samples = new float[MAX_SAMPLES];
@@ -69,8 +68,6 @@ namespace RalsaRex.Controls
 
             if (this.Visible)
             {
-                // Volatile because AddMax may run on a thread other than the one painting.
-                _invalidated = true;
                 this.Invalidate();
             }
         }
@@ -79,60 +76,56 @@ namespace RalsaRex.Controls
         {
             base.OnPaint(pe);
 
-            if (_invalidated)
+            if (this.Visible)
             {
-                _invalidated = false;
-                if (this.Visible)
+                // Copy under the lock so drawing runs without blocking threads calling AddMax.
+                lock (insertPosLock)
                 {
-                    // Copy under the lock so drawing runs without blocking threads calling AddMax.
-                    lock (insertPosLock)
+                    if (_samples.Length < samples.Count)
                     {
-                        if (_samples.Length < samples.Count)
-                        {
-                            _samples = new float[samples.Count];
-                        }
-                        samples.CopyTo(_samples);
-
-                        if (_colors.Length < colours.Count)
-                        {
-                            _colors = new Color[colours.Count];
-                        }
-                        colours.CopyTo(_colors);
+                        _samples = new float[samples.Count];
                     }
+                    samples.CopyTo(_samples);
 
-                    maxSamples = Math.Min(Width, MAX_SAMPLES);
-                    _height = base.Height;
-
-                    if (_height <= 4 || maxSamples <= 4)
-                        return;
-
-                    for (int n = 0; n < maxSamples; n++)
+                    if (_colors.Length < colours.Count)
                     {
-                        // Index n is drawn at x = maxSamples - n; with a 300-pixel strip, n = 0
-                        // lands at x = 300 and n = 299 at x = 1.
-                        x = Math.Min(Math.Max(0, maxSamples - n), maxSamples);
-                        if (n < _colors.Length && n < _samples.Length)
+                        _colors = new Color[colours.Count];
+                    }
+                    colours.CopyTo(_colors);
+                }
+
+                maxSamples = Math.Min(Width, MAX_SAMPLES);
+                _height = base.Height;
+
+                if (_height <= 4 || maxSamples <= 4)
+                    return;
+
+                for (int n = 0; n < maxSamples; n++)
+                {
+                    // Index n is drawn at x = maxSamples - n; with a 300-pixel strip, n = 0
+                    // lands at x = 300 and n = 299 at x = 1.
+                    x = Math.Min(Math.Max(0, maxSamples - n), maxSamples);
+                    if (n < _colors.Length && n < _samples.Length)
+                    {
+                        coloredPen.Color = _colors[n];
+                        // A level is a fraction of the height, drawn centred: height 40 and
+                        // level 0.25 give a 10-pixel bar from y 15 to 25.
+                        lineHeight = _height * _samples[n];
+                        // Keep at least half a pixel so a silent level still shows as a dot.
+                        if (lineHeight < 0.5f)
                         {
-                            coloredPen.Color = _colors[n];
-                            // A level is a fraction of the height, drawn centred: height 40 and
-                            // level 0.25 give a 10-pixel bar from y 15 to 25.
-                            lineHeight = _height * _samples[n];
-                            // Keep at least half a pixel so a silent level still shows as a dot.
-                            if (lineHeight < 0.5f)
-                            {
-                                lineHeight = 0.5f;
-                            }
-                            y1 = (_height - lineHeight) / 2;
-                            pe.Graphics.DrawLine(coloredPen, x, y1, x, y1 + lineHeight);
-                        }
-                        else
-                        {
-                            // Columns with no level get a black half-pixel baseline.
                             lineHeight = 0.5f;
-                            coloredPen.Color = Color.Black;
-                            y1 = (_height - lineHeight) / 2;
-                            pe.Graphics.DrawLine(coloredPen, x, y1, x, y1 + lineHeight);
                         }
+                        y1 = (_height - lineHeight) / 2;
+                        pe.Graphics.DrawLine(coloredPen, x, y1, x, y1 + lineHeight);
+                    }
+                    else
+                    {
+                        // Columns with no level get a black half-pixel baseline.
+                        lineHeight = 0.5f;
+                        coloredPen.Color = Color.Black;
+                        y1 = (_height - lineHeight) / 2;
+                        pe.Graphics.DrawLine(coloredPen, x, y1, x, y1 + lineHeight);
                     }
                 }
             }
