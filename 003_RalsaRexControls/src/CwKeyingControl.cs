@@ -414,9 +414,19 @@ namespace RalsaRex.Controls
                 }
                 else
                 {
-                    // In keypress mode the buffer has already been flushed by the timer, so only a
-                    // word gap is sent, as a char rather than a string.
-                    SendCWString?.Invoke(' ', EventArgs.Empty);
+                    // In keypress mode any letters still waiting for the timer are flushed first,
+                    // then a word gap is sent, as a char rather than a string.
+                    lock (txKeyBuffer)
+                    {
+                        if (_client != null && _client.IsConnected() && txKeyBuffer.Length > 0)
+                        {
+                            sendOnKeyPressTimer?.Change(-1, -1);
+                            SendCWString?.Invoke(txKeyBuffer.ToString(), EventArgs.Empty);
+                            CwPaddleDecoder.playCwString(txKeyBuffer.ToString());
+                            txKeyBuffer.Clear();
+                        }
+                        SendCWString?.Invoke(' ', EventArgs.Empty);
+                    }
                 }
                 AppendSentChar(" ");
             }
