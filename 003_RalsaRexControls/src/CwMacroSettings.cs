@@ -50,12 +50,12 @@ namespace RalsaRex.Controls
         /// <summary>
         /// Splits a stored "label,text" string into a label and the text to send. Data must not be
         /// null. With no comma the whole string serves as both label and text, so "CQ" gives "CQ"
-        /// and "CQ". Only the part between the first and second comma becomes the value. An empty
+        /// and "CQ". Everything after the first comma becomes the value. An empty
         /// string gives an empty label and value.
         /// </summary>
         public static void ParseMacro(string data, out string name, out string value)
             {
-            var items = data.Split(',');
+            var items = data.Split(new[] { ',' }, 2);
             name = items[0];
             value = items[0];
             if (items.Length > 1)
