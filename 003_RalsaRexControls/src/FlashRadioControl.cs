@@ -76,8 +76,8 @@ namespace RalsaRex.Controls
 
         protected override void Dispose(bool disposing)
         {
-            // Stops the worker thread before the components are released, so no queued call
-            // reaches the Flash object after it is gone.
+            // Stops the worker thread before the components are released, so no further queued
+            // call is taken for the Flash object after it is gone.
             if (_isRunning) {
                 Stop();
             }
@@ -110,9 +110,9 @@ namespace RalsaRex.Controls
                 if (t != null && t.IsAlive)
                 {
                     // Join blocks until every call already handed to the UI thread has run, so
-                    // Stop must not be called from that UI thread while the worker is inside
-                    // InvokeIfRequired, or both wait on each other.
-                    t.Join(); //Wait for Thread to finish
+                    // it is skipped on that UI thread, where the worker may be waiting inside
+                    // InvokeIfRequired; the worker then leaves its loop by itself.
+                    if (InvokeRequired) t.Join(); //Wait for Thread to finish
                 }
                 t = null;
                 _closed = true;
@@ -300,7 +300,7 @@ namespace RalsaRex.Controls
             String flashWrapperFile = _userDataPath + "\\FlashRadioControl.swf";
             if (!System.IO.File.Exists(flashWrapperFile))
             {
-                System.IO.File.Copy("FlashRadioControl.swf", flashWrapperFile);
+                System.IO.File.Copy(GetCurrentPath("FlashRadioControl.swf"), flashWrapperFile);
             }
             // The handler must be attached before LoadMovie so the movie's first "OnAdded" call is
             // not missed.
@@ -385,28 +385,35 @@ namespace RalsaRex.Controls
                 }
                 if (funcStr != null)
                 {
-                    axShockwaveFlash1.InvokeIfRequired(( ) =>
+                    try
                     {
-                        try
+                        axShockwaveFlash1.InvokeIfRequired(( ) =>
                         {
-                            axShockwaveFlash1.CallFunction(funcStr);
-                        }
-                        catch (System.Runtime.InteropServices.COMException ce)
-                        {
-                            // 0x80004005 is the COM E_FAIL code; it is only logged so one rejected
-                            // call does not end the thread. Any other COM error is rethrown on the
-                            // UI thread.
-                            if (ce.ErrorCode == unchecked((int)0x80004005))
+                            try
                             {
-                                // E_FAIL. It doesn't indicate an error condition, and so is quietly ignored
-                                OnDebugInfo("E_FAIL from axShockwaveFlash.CallFunction: " + funcStr);
+                                axShockwaveFlash1.CallFunction(funcStr);
                             }
-                            else
+                            catch (System.Runtime.InteropServices.COMException ce)
                             {
-                                throw new Exception("COMException calling axShockwaveFlash.CallFunction: " + funcStr, ce);
+                                // 0x80004005 is the COM E_FAIL code; it is only logged so one rejected
+                                // call does not end the thread. Any other COM error is rethrown on the
+                                // UI thread.
+                                if (ce.ErrorCode == unchecked((int)0x80004005))
+                                {
+                                    // E_FAIL. It doesn't indicate an error condition, and so is quietly ignored
+                                    OnDebugInfo("E_FAIL from axShockwaveFlash.CallFunction: " + funcStr);
+                                }
+                                else
+                                {
+                                    throw new Exception("COMException calling axShockwaveFlash.CallFunction: " + funcStr, ce);
+                                }
                             }
-                        }
-                    });
+                        });
+                    }
+                    catch (Exception ex)
+                    {
+                        OnDebugInfo("Exception forwarding call to axShockwaveFlash: " + ex.Message);
+                    }
                 }
             }
         }
