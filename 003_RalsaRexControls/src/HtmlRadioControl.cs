@@ -24,6 +24,7 @@ namespace RalsaRex.Controls
         private bool _eventsAttached = false;
 
         private string _userDataPath;
+        private Uri _pendingSource = null;
         private IRadio _radio = null;
         private ServerInfoClient _client = null;
 
@@ -104,6 +105,12 @@ namespace RalsaRex.Controls
                 // The view stays hidden until _initRadioDisplayFromRadioState has pushed the full
                 // radio state and shows it again, so no half-filled page is seen.
                 webView.Visible = false;
+                // A page requested before the browser was ready is loaded now.
+                if (_pendingSource != null)
+                {
+                    webView.Source = _pendingSource;
+                    _pendingSource = null;
+                }
             }
             catch (Exception ex)
             {
@@ -172,18 +179,6 @@ namespace RalsaRex.Controls
             else
             {
                 DebugControl.Error("HtmlRadioControl", "Failed to load radio.html (" + e.WebErrorStatus.ToString() + ")");
-            }
-
-        }
-
-
-        ~HtmlRadioControl()
-        {
-            RemoveEvents();
-
-            if (!webView.Disposing && !webView.IsDisposed)
-            {
-                webView.Dispose();
             }
 
         }
@@ -344,7 +339,16 @@ namespace RalsaRex.Controls
             // The query value comes from the current UTC time. Each load therefore uses a
             // different URL, and the page is fetched again rather than taken from the browser
             // cache.
-            webView.Source = new Uri($@"file:///{htmlPath}?"+ticks.ToString());
+            var source = new Uri($@"file:///{htmlPath}?"+ticks.ToString());
+            if (webView.CoreWebView2 == null)
+            {
+                // The browser is still starting; InitializeBrowser navigates once it is ready.
+                _pendingSource = source;
+            }
+            else
+            {
+                webView.Source = source;
+            }
 
         }
 
@@ -749,6 +753,15 @@ namespace RalsaRex.Controls
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                RemoveEvents();
+
+                if (!webView.Disposing && !webView.IsDisposed)
+                {
+                    webView.Dispose();
+                }
+            }
             if (disposing && components != null) { components.Dispose(); }
             base.Dispose(disposing);
         }
