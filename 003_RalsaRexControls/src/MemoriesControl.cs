@@ -125,7 +125,7 @@ namespace RalsaRex.Controls {
 		}
 		private void applyMemoryFromRowHandle(int row) {
 			// Nothing happens until InitControl has supplied a radio.
-			if (_radio == null) {
+			if (_radio == null || _client == null) {
 				return;
 			}
 			// The newer server takes the whole memory in one SetMemory call. The older path writes
