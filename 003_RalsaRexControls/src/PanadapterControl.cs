@@ -77,12 +77,14 @@ namespace RalsaRex.Controls
 
         private Color GetColor(Complex c)
         {
-            // Converts magnitude to 10*log10 and clamps it at -70. Positive results are not
-            // clamped and give a negative ratio, which Convert.ToByte rejects.
+            // Converts magnitude to 10*log10 and clamps it to the range -70 to 0, so the ratio
+            // below stays between 0 and 1 for Convert.ToByte.
             var v = 10 * Math.Log10(Math.Sqrt((c.X * c.X + c.Y * c.Y)));
             var minv = -70;
             if (v < minv)
                 v = minv;
+            if (v > 0)
+                v = 0;
             // Because minv is negative, lower levels map to brighter grey. For example, -35 gives
             // 0.5*255, rounded to 128, and -70 or below gives 255.
             var vis = Convert.ToByte(Convert.ToInt32((v / minv) * 255.0));
