@@ -129,6 +129,14 @@ namespace RalsaRex.Controls
             {
                 this.Close();
             }
+            // handle exists but the dialog is not shown yet, so queue the close on its thread
+            else if (!this.IsDisposed && this.IsHandleCreated)
+            {
+                this.BeginInvoke(new BlankDelegate(delegate ()
+                {
+                    this.Close();
+                }));
+            }
         }
 
         /// <summary>
@@ -205,6 +213,7 @@ namespace RalsaRex.Controls
         }
 
         System.Threading.Timer infoTimer;
+        private readonly object infoTimerLock = new object();
         string infoTimed = "";
         public void SetInfo(string info, int delayed = 0)
         {
@@ -216,7 +225,7 @@ namespace RalsaRex.Controls
                 {
                     infoTimer = new System.Threading.Timer(obj =>
                     {
-                        lock (infoTimer)
+                        lock (infoTimerLock)
                         {
                             if (infoTimed.Length > 0)
                             {
@@ -234,7 +243,7 @@ namespace RalsaRex.Controls
                     }, null, delayed, delayed);
                 }
 
-                lock (infoTimer)
+                lock (infoTimerLock)
                 {
                     // Messages are separated by '\n', so a message that contains a newline is
                     // shown over several ticks.
@@ -268,6 +277,7 @@ namespace RalsaRex.Controls
 
         public void SimulateStart()
         {
+            if (_simulateTimer == null) return;
             if (!_simulateEventAttached)
             {
                 _simulateTimer.Elapsed += new ElapsedEventHandler(_simulateTimer_Elapsed);
@@ -279,6 +289,7 @@ namespace RalsaRex.Controls
 
         public void SimulateStop()
         {
+            if (_simulateTimer == null) return;
             if (_simulateEventAttached)
             {
                 _simulateEventAttached = false;
@@ -290,7 +301,7 @@ namespace RalsaRex.Controls
 
         protected void _simulateTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            Owner.Invoke(new BlankDelegate(delegate ()
+            (Owner ?? this).Invoke(new BlankDelegate(delegate ()
             {
                 try
                 {
