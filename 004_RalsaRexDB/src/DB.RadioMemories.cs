@@ -101,9 +101,9 @@ namespace RalsaRex.DB
             var type = db.GetColumnType("memories", "Frequency");
             // SQLite cannot change a column's type in place. The table is copied into a new one
             // with the current definition, and the new one is renamed. The SELECT lists the
-            // columns by name, so the column order of the old table does not matter. Each step's
-            // error is ignored, so a failure part way can leave the tmp table behind or the
-            // memories table missing.
+            // columns by name, so the column order of the old table does not matter. The old table
+            // is dropped only after the copy succeeds. The other steps' errors are ignored, so a
+            // failure part way can leave the tmp table behind or the memories table missing.
             if(type != null && type != typeof(double)) {
                 // create tmp table
                 string sql = "CREATE TABLE tmp (" + String.Join(", ", this.colsCreate) + ");";
@@ -111,6 +111,11 @@ namespace RalsaRex.DB
                 // populate tmp table
                 sql = "INSERT INTO tmp SELECT " + String.Join(",", this.colNames) + " FROM memories;";
                 db.ExecuteNonQuery(db.NewCommand(sql), out e);
+                if (e != null) {
+                    // keep the old memories table and remove the incomplete copy
+                    db.ExecuteNonQuery(db.NewCommand("DROP TABLE tmp;"), out e);
+                    return;
+                }
                 // drop old memories table
                 sql = "DROP TABLE memories;";
                 db.ExecuteNonQuery(db.NewCommand(sql), out e);
