@@ -74,6 +74,7 @@ namespace RalsaRex.Networking
                 catch (SocketException se)
                 {
                     LastSocketException = se;
+                    _client.Close();
                     _client = null;
                     return false;
                 }
