@@ -379,12 +379,13 @@ namespace RalsaRex.Networking
                                 ipepClient = new IPEndPoint(PublicIPAddress, parsedPort);
                             Console.WriteLine("Client: " + ipepClient.ToString());
                             //~~~connection from: client, to: server~~~
-                            _connRequest = new IpExServer_ClientConnectRequest(client.TcpClient, ipepClient, ipepServer);
-                            if (!IsIpExServer_ClientConnectRequestInList(_connRequest))
+                            var newConnRequest = new IpExServer_ClientConnectRequest(client.TcpClient, ipepClient, ipepServer);
+                            if (!IsIpExServer_ClientConnectRequestInList(newConnRequest))
                             {
                                 IpExServer_Server _server = GetIpExServerFromIpEndPoint(ipepServer);
                                 if (_server != null)
                                 {
+                                    _connRequest = newConnRequest;
                                     lock (_listsLock) { _connRequests.Add(_connRequest); }
                                     byte[] send_buffer = Encoding.UTF8.GetBytes("ServerClientConnectRequest," + ipepClient.ToString() + "\n");
                                     SendTo(_server.Stream, send_buffer, send_buffer.Length);
