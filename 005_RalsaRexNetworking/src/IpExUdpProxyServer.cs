@@ -86,7 +86,8 @@ namespace RalsaRex.Networking {
                 }
 
                 if (_isListening) {
-                    new Thread(() => { ListenThread(ref _server_sock); }) { Name = "UdpProxyServerListenThread", IsBackground = true }.Start();
+                    var listenSock = _server_sock;
+                    new Thread(() => { ListenThread(ref listenSock); }) { Name = "UdpProxyServerListenThread", IsBackground = true }.Start();
                 }
 
                 return _server_sock;
@@ -137,7 +138,7 @@ namespace RalsaRex.Networking {
                 var available = false;
                 var data = new byte[Protocol.MAX_BUFFER_SIZE];
                 while (loop) {
-                    if (!_isListening) {
+                    if (!_isListening || sock != _server_sock) {
                         loop = false;
                     }
                     else {
@@ -198,10 +199,10 @@ namespace RalsaRex.Networking {
                                             if (mapBuilder == null) {
                                                 lock (_clientsLock) {
                                                     mapBuilder = new IpExUdpProxyRelayMapBuilder(sid);
-                                                    if (str.ToLower().Contains("server")) {
+                                                    if (str.ToLower().StartsWith("sid,server,")) {
                                                         mapBuilder.Server = client;
                                                     }
-                                                    else if (str.ToLower().Contains("client")) {
+                                                    else if (str.ToLower().StartsWith("sid,client,")) {
                                                         mapBuilder.Client = client;
                                                     }
 
@@ -212,10 +213,10 @@ namespace RalsaRex.Networking {
 
                                             // Add client to the builder..
                                             lock (_clientsLock) {
-                                                if (str.ToLower().Contains("server")) {
+                                                if (str.ToLower().StartsWith("sid,server,")) {
                                                     mapBuilder.Server = client;
                                                 }
-                                                else if (str.ToLower().Contains("client")) {
+                                                else if (str.ToLower().StartsWith("sid,client,")) {
                                                     mapBuilder.Client = client;
                                                 }
                                             }
