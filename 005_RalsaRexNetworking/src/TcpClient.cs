@@ -229,6 +229,10 @@ namespace RalsaRex.Networking.Tcp {
                         recv += n;
                         tmpOffset += n;
                     }
+                    else {
+                        // the packet does not fit into the receive buffer
+                        return -1;
+                    }
                 }
                 catch (System.IO.IOException) {
                     isConnected = false;
