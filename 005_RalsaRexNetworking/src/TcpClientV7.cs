@@ -244,9 +244,14 @@ namespace RalsaRex.Networking
         {
             try
             {
-                _stream.EndWrite(r);
+                NetworkStream s = r.AsyncState as NetworkStream;
+                if (s != null) s.EndWrite(r);
             }
             catch (System.IO.IOException)
+            {
+
+            }
+            catch (ObjectDisposedException)
             {
 
             }
@@ -269,7 +274,7 @@ namespace RalsaRex.Networking
                 {
                     if (_isConnected && (_stream != null))
                     {
-                        _stream.BeginWrite(data, 0, data.Length, endStreamWrite, null);
+                        _stream.BeginWrite(data, 0, data.Length, endStreamWrite, _stream);
                     }
                 }
                 catch (System.IO.IOException)
@@ -355,7 +360,7 @@ namespace RalsaRex.Networking
                         }
 
                         // Sync buffer in case we have missed packets.
-                        if ((dataInBuff > 0) && !partial)
+                        if ((dataInBuff > 3) && !partial)
                         {
                             int lhead = 0;
                             while (GetValidLengthHeader(buff, out type) < 0)
@@ -363,7 +368,7 @@ namespace RalsaRex.Networking
                                 ShiftBytesDown(buff, 1);
                                 dataInBuff--;
                                 lhead++;
-                                if (dataInBuff == 0) break;
+                                if (dataInBuff < 4) break;
                             }
                         }
 
@@ -551,7 +556,7 @@ namespace RalsaRex.Networking
                     // Extract Data
                     int sidlen = (int)BitConverter.ToInt32(buff, 4);
                     string rcvsid = Encoding.UTF8.GetString(buff, 8, sidlen);
-                    if (rcvsid != _sid) // Resend session id if incorrect, as the remote rig server was not stopped and we need to sync.
+                    if (_sid != null && rcvsid != _sid) // Resend session id if incorrect, as the remote rig server was not stopped and we need to sync.
                     {
                         Debug.WriteLine("### INCORRECT SESSION ID RECEIVED!!!");
                         SendSessionID(_sid);
@@ -659,6 +664,7 @@ namespace RalsaRex.Networking
                                 try
                                 {
                                     available = client.Available;
+                                    if (available == 0 && reader.Peek() >= 0) available = 1;
                                 }
                                 catch (Exception ex)
                                 {
