@@ -177,9 +177,10 @@ namespace RalsaRex.Networking
 
                 try
                 {
-                    if (length < data.Length)
+                    if (length <= data.Length)
                     {
                         int got = _stream.Read(data, pos, length - n);
+                        if (got == 0) read = false;
                         n += got;
                         pos += got;
                     }
