@@ -115,6 +115,7 @@ namespace RalsaRex.Networking
 
                 // Command strings go through a queue and this thread so that slow handlers do not
                 // stall the receive loop.
+                _commandStringEventsToRaise = new BlockingCollection<IClientDataAvailableEventArgs>();
                 tp = new Thread(RaiseSendCommandStringEventsThread);
                 tp.IsBackground = true;
                 tp.Start();
@@ -133,8 +134,8 @@ namespace RalsaRex.Networking
 
         /// <summary>
         /// CompleteAdding makes Take throw once the queue is empty, which ends the event thread. A
-        /// second Disconnect on the same instance throws, because the collection is never
-        /// recreated.
+        /// second Disconnect on the same instance throws, because the collection is recreated only
+        /// by Connect.
         /// </summary>
         public void Disconnect()
         {
@@ -272,6 +273,9 @@ namespace RalsaRex.Networking
                         if (!_dataFlowing)
                             _dataFlowing = true;
 
+                        if (data.Length == 0)
+                            continue;
+
                         // check if raw data has been received
                         if ((data[0] != Protocol.CMD_HEADER) && (data.Length > Protocol.CONTROL_CMD_SIZE))
                         {
@@ -286,8 +290,8 @@ namespace RalsaRex.Networking
                             {
                                 // A datagram counts as raw data only if it is longer than
                                 // CONTROL_CMD_SIZE and does not start with CMD_HEADER. Anything
-                                // shorter, even an empty datagram, is switched on data[0]; an
-                                // empty one makes data[0] throw and ends the thread.
+                                // shorter is switched on data[0]; an empty datagram is skipped
+                                // before this point.
                                 case Protocol.UDPSERVER_CMD_HEADER:
                                     break;
                                 // A CLIENT_CMD_HEADER datagram ends the session like a disconnect.
