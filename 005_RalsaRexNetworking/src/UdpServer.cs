@@ -51,6 +51,9 @@ namespace RalsaRex.Networking
         {
             if (!_isListening)
             {
+                if (_listenThread != null && _listenThread != Thread.CurrentThread)
+                    _listenThread.Join();
+
                 LastSocketException = null;
 
                 _isListening = true;
@@ -88,7 +91,10 @@ namespace RalsaRex.Networking
 
                 // Start listening...
                 if (_isListening)
-                    new Thread(() => ListenThread(ref _server_sock)) { Name = "UdpServerListenThread", IsBackground = true }.Start();
+                {
+                    _listenThread = new Thread(() => ListenThread(ref _server_sock)) { Name = "UdpServerListenThread", IsBackground = true };
+                    _listenThread.Start();
+                }
 
                 return _server_sock;
             }
@@ -466,13 +472,13 @@ namespace RalsaRex.Networking
         }
 
         /// <summary>
-        /// Must be called with an empty list. The first loop reads _clients without the lock, which
-        /// is safe only because this thread is the only writer outside the locked paths.
+        /// Must be called with an empty list. The first loop reads a snapshot of _clients taken
+        /// under the lock.
         /// </summary>
         private void Cleanup(List<IServerClient> toRemove)
         {
             // Find all disconnected clients
-            foreach (IServerClient client in _clients)
+            foreach (IServerClient client in GetCopyOfClients())
             {
                 if (!client.IsConnected())
                     toRemove.Add(client);
@@ -649,6 +655,7 @@ namespace RalsaRex.Networking
 
         private Socket _server_sock = null;
         private volatile bool _isListening = false;
+        private Thread _listenThread = null;
 
         private object _clientsLock = new object();
         private List<IServerClient> _clients = new List<IServerClient>();
