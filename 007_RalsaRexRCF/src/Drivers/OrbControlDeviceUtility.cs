@@ -76,11 +76,11 @@ namespace RalsaRex.RCF.Drivers
 
                             if (data != null && data.StartsWith("ORB"))
                             {
-                                // Handshake check: A drops RTS/DTR and B raises them, then B must
+                                // Handshake check: A and B both raise RTS/DTR, then B must
                                 // see CTS, DSR and DCD high and A must see CTS high, which proves
                                 // the control lines are cross-wired between the two ports.
-                                portA.SetRTS(false);
-                                portA.SetDTR(false);
+                                portA.SetRTS(true);
+                                portA.SetDTR(true);
                                 Thread.Sleep(100);
 
                                 portB.SetRTS(true);
