@@ -564,7 +564,7 @@ namespace RalsaRex.RCF.Drivers.Radio.Elecraft
                     }
                     break;
 
-                case 'Q':
+                case 'T':
                     state.SetRawData(data);
                     break;
 
