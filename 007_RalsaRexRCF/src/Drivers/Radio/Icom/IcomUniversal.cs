@@ -286,6 +286,7 @@ namespace RalsaRex.RCF.Drivers.Radio.Icom
         private bool DualWatchOn;
         private bool SplitOn;
         private volatile bool SplitSetByRepeater;
+        private string _lastRadioMode = "";
         private object _powerLock = new object();
         private volatile object FreqLock = new object();
         /// <summary>
@@ -1201,7 +1202,8 @@ namespace RalsaRex.RCF.Drivers.Radio.Icom
             //MUST RESET RADIO, WILL LOCK UP
             _port.Read();
             Thread.Sleep(200);
-            _port.Send(new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x06, result[5], result[6], 0xFD });
+            if (result.Length > 6)
+                _port.Send(new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x06, result[5], result[6], 0xFD });
             Thread.Sleep(200);
             _port.Read();
 
@@ -1404,7 +1406,7 @@ namespace RalsaRex.RCF.Drivers.Radio.Icom
             // Some controls only answer in SSB, so a mode other than LSB or USB is switched to LSB
             // before the passband probe. Afterwards the mode saved in result is restored.
             result = PortSendAndRead(SetAddress(Commands.getDpdwMode));
-            if (result[5] != 0x00 && result[5] != 0x01)
+            if (result.Length > 6 && result[5] != 0x00 && result[5] != 0x01)
             {
                 _port.Send(new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x06, 0x00, 0xFD });
                 Thread.Sleep(200);
@@ -1421,7 +1423,8 @@ namespace RalsaRex.RCF.Drivers.Radio.Icom
             }
             _port.Read();
             Thread.Sleep(200);
-            _port.Send(new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x06, result[5], result[6], 0xFD });
+            if (result.Length > 6)
+                _port.Send(new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x06, result[5], result[6], 0xFD });
             Thread.Sleep(200);
             _port.Read();
 
@@ -3729,9 +3732,10 @@ namespace RalsaRex.RCF.Drivers.Radio.Icom
             {
                 // MAX 2 per group
                 int foo = 0;
-                foreach (byte bar in data)
+                for (int i = 0; i < data.Length; i++)
                 {
-                    if (bar == CIV || bar == 0xFE || bar == 0xE0)
+                    byte bar = data[i];
+                    if ((bar == CIV && i < 4) || bar == 0xFE || bar == 0xE0)
                     {
                         foo++;
                     }
@@ -3824,7 +3828,8 @@ namespace RalsaRex.RCF.Drivers.Radio.Icom
                     // SetButton sends through SafeSend, which would deadlock on this thread.
                     if (out_data.Contains("FM")) //Auto change shift
                     {
-                        SetSldrRepeaterOffset(get_state.GetSlider("Repeater Offset").ToInt());
+                        if (out_data != _lastRadioMode)
+                            SetSldrRepeaterOffset(get_state.GetSlider("Repeater Offset").ToInt());
                     }
                     else if (SplitSetByRepeater) // Just in case the user puts themselves in a FM mode and left split on for HF they get flipped back to simplex
                     {
@@ -3834,6 +3839,7 @@ namespace RalsaRex.RCF.Drivers.Radio.Icom
                         });
                         SplitSetByRepeater = false;
                     }
+                    _lastRadioMode = out_data;
                     if (ParseDpdwFilter(data_in, out out_data))
                     {
                         get_state.SetDropdown("Filter", out_data);
