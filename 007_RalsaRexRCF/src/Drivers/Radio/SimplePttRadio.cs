@@ -139,7 +139,7 @@ namespace RalsaRex.RCF.Drivers.Radio
                     {
                         // While "Test" is on, the TX button changes on screen but the line is not
                         // keyed.
-                        if (!get_state.GetButton("Test").ToBool())
+                        if (!value.ToBool() || !get_state.GetButton("Test").ToBool())
                         {
                             SerialPortPTT.Key(port, pttPin, value.ToBool(), pinReversed);
                         }
