@@ -65,7 +65,6 @@ namespace RalsaRex.RCF.Drivers.Relay
             if (port != null && port.IsOpen())
             {
                 port.Close();
-                port = null;
             }
         }
 
