@@ -122,7 +122,9 @@ namespace RalsaRex.RCF.Drivers
         public bool IsDataFlowing()
         {
             // Data counts as flowing while the last received line is no older than the check's
-            // dataFlowTimeout seconds.
+            // dataFlowTimeout seconds, or pollingTimeout seconds when no check is defined.
+            if (this.isConnectedCheck == null)
+                return ((DateTime.Now - dataRecvdLast).TotalSeconds <= this.pollingTimeout);
             return ((DateTime.Now - dataRecvdLast).TotalSeconds <= this.isConnectedCheck.dataFlowTimeout);
         }
 
@@ -1188,7 +1190,7 @@ namespace RalsaRex.RCF.Drivers
                     // has been drained, so at most one poll is normally waiting for an answer.
                     poll = true;
                 }
-                else if (poll)
+                else if (poll && pollCommands.Count > 0)
                 {
                     this.Poll(currentPollingCommand);
                     poll = false;
@@ -1212,12 +1214,12 @@ namespace RalsaRex.RCF.Drivers
                     if (currentPollingCommand >= pollCommands.Count) currentPollingCommand = 0;
                     
                     // if TX, wrap around within the TX polling commands
-                    if (get_state.IsTX()) currentPollingCommand = (currentPollingCommand >= pollTxCommands.Count ? 0 : currentPollingCommand);
+                    if (get_state.IsTX() && pollTxCommands.Count > 0) currentPollingCommand = (currentPollingCommand >= pollTxCommands.Count ? 0 : currentPollingCommand);
                 }
                 else
                 {
                     // wait for the response before sending next poll
-                    if ((DateTime.Now - lastResponseTime).TotalSeconds > this.pollingTimeout)
+                    if (pollCommands.Count > 0 && (DateTime.Now - lastResponseTime).TotalSeconds > this.pollingTimeout)
                     {
                         get_state.SetWarn("Polling timeout");
                         // If no reply arrives within pollingTimeout seconds, the next poll is sent
