@@ -186,11 +186,11 @@ namespace RalsaRex.RCF
         private IComPort serialPttPort;
 
         /// <summary>
-        /// The port argument is never used; keying always goes to the radio's own port.
+        /// Keying goes to the given port, or to the radio's own port when none is given.
         /// </summary>
         public void SetupSerialPTT(IComPort port, bool useRTS, bool useDTR, bool reverse = false)
         {           
-            serialPttPort = _port;
+            serialPttPort = port ?? _port;
             this.useSerialPTT = useRTS || useDTR;
             if (this.useSerialPTT)
             {
