@@ -451,12 +451,14 @@ namespace RalsaRex.RCF
                     SleepHiRes(_elementDahTime - elapsedTime);
                     KeyRadio(false);
                     // An inter-element gap of one element time follows every mark.
+                    stpw.Restart();
                     SleepHiRes(_elementTime);
                     break;
                 case ' ':
                     // Two more element times. Combined with the trailing gap after the previous
                     // mark, this gives the three-unit character gap, and two spaces give a longer
                     // word gap.
+                    stpw.Restart();
                     SleepHiRes(_elementTime * 2);
                     break;
                 case '.':
@@ -465,6 +467,7 @@ namespace RalsaRex.RCF
                     elapsedTime = stpw.ElapsedMilliseconds;
                     SleepHiRes(_elementTime - elapsedTime);
                     KeyRadio(false);
+                    stpw.Restart();
                     SleepHiRes(_elementTime);
                     break;
             }
@@ -506,6 +509,7 @@ namespace RalsaRex.RCF
                 {
                     lock (_keyDictionaryLock)
                     {
+                        if (_keyToSend.Count == 0) continue;
                         keyEvent = _keyToSend[0];
                         _keyToSend.RemoveAt(0);
                     }
@@ -514,7 +518,8 @@ namespace RalsaRex.RCF
                     adjustTo = keyEvent.Value - stpw.ElapsedMilliseconds;
                     if (adjustTo > 0)
                     {
-                        SleepHiRes(adjustTo - lastAdjust);
+                        stpw.Restart();
+                        SleepHiRes(stpw, adjustTo - lastAdjust);
                     }
 
                     stpw.Restart();
@@ -635,17 +640,17 @@ namespace RalsaRex.RCF
 
 
         /// <summary>
-        /// Spins on the shared stopwatch, so callers must Restart it at the right reference point.
+        /// Spins on the given stopwatch, so callers must Restart it at the right reference point.
         /// Fractional milliseconds are truncated. It sleeps 1 ms while more than 17 ms remain,
         /// otherwise it yields.
         /// </summary>
-        public static void SleepHiRes(double timeOutMs)
+        private static void SleepHiRes(Stopwatch sw, double timeOutMs)
         {
             long elapse;
             long toWait = ((long) timeOutMs) * OneMs;
-            while (stpw.ElapsedTicks< toWait)
+            while (sw.ElapsedTicks < toWait)
             {
-                elapse = ((toWait - stpw.ElapsedTicks) / OneMs);             
+                elapse = ((toWait - sw.ElapsedTicks) / OneMs);
                 if (elapse > 17)
                 {
                     Thread.Sleep(1);
@@ -655,6 +660,11 @@ namespace RalsaRex.RCF
                     Thread.Sleep(0);
                 }
             }
+        }
+
+        public static void SleepHiRes(double timeOutMs)
+        {
+            SleepHiRes(stpw, timeOutMs);
         }
 
     }
