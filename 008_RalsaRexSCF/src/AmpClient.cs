@@ -1,6 +1,7 @@
 using RalsaRex.Networking;
 using RalsaRex.RCF;
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace RalsaRex.SCF
@@ -291,9 +292,9 @@ namespace RalsaRex.SCF
                     var min = rngs[1];
                     var max = rngs[2];
                     if (value.ToDouble() > min.ToDouble())
-                        return Math.Round(value.ToDouble() / 10.0, 1) + "," + min + "," + max;
+                        return Math.Round(value.ToDouble() / 10.0, 1).ToString(CultureInfo.InvariantCulture) + "," + min + "," + max;
                     if (sldr.ToLower() == "current" || sldr.ToLower() == "voltage")
-                        return Math.Round(value.ToDouble() / 10.0, 1) + "," + Math.Round(min.ToDouble() / 10.0, 1) + "," + max;
+                        return Math.Round(value.ToDouble() / 10.0, 1).ToString(CultureInfo.InvariantCulture) + "," + Math.Round(min.ToDouble() / 10.0, 1).ToString(CultureInfo.InvariantCulture) + "," + max;
                     return value + "," + min + "," + max;
                 }
                 return null;
