@@ -146,9 +146,9 @@ namespace RalsaRex.SCF
                 return;
             }
 
-            // The test uses "frequencyB" with a capital B, but the prefix removed has the same
-            // length. The same holds for smeterB below.
-            if (str.StartsWith("radio::frequencyB::")) // radio::frequencyb::144000000
+            // The test ignores case, and the prefix removed has the same length as the one tested.
+            // The same length holds for smeterB below.
+            if (str.StartsWith("radio::frequencyB::", StringComparison.OrdinalIgnoreCase)) // radio::frequencyb::144000000
             {
                 _state.SetFrequencyB(str.Substring("radio::frequencyb::".Length));
                 return;
