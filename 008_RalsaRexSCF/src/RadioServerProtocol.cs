@@ -325,10 +325,10 @@ namespace RalsaRex.SCF
             }
             // A "get " line is either an HTTP request line or a plain query. Any "get " line
             // without " HTTP/1.1" is classed as allow, whatever follows.
-            if (command.StartsWith("get "))
+            if (command.ToUpper().StartsWith("GET "))
             {
                 if (command.ToUpper().Contains(" HTTP/1.1")) return CommandType.http;
-                return CommandType.allow;
+                if (command.StartsWith("get ")) return CommandType.allow;
             }
 
             // Anything not matched, including all ordinary chat and "get" style reads, defaults to
