@@ -138,18 +138,25 @@ namespace RalsaRex.SCF
         /// </summary>
         private void checkBackwordCompatibleRotatorMovement(Object o)
         {
-            if (_state.GetBearing().Diff360Degree(_backwordCompatibleGotoBearing) < _state.GetBearingMovementTolerance())
+            try
             {
-                _timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
-                _state.SetStopped();
+                if (_state.GetBearing().Diff360Degree(_backwordCompatibleGotoBearing) < _state.GetBearingMovementTolerance())
+                {
+                    _timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+                    _state.SetStopped();
 
+                }
+                // This check runs even if the tolerance check above already stopped the timer. Calling
+                // SetStopped twice has no further effect on the timer.
+                if ((DateTime.Now - _state.MovementLastObserved).TotalMinutes > 1)
+                {
+                    _timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+                    _state.SetStopped();
+                }
             }
-            // This check runs even if the tolerance check above already stopped the timer. Calling
-            // SetStopped twice has no further effect on the timer.
-            if ((DateTime.Now - _state.MovementLastObserved).TotalMinutes > 1)
+            catch (ObjectDisposedException)
             {
-                _timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
-                _state.SetStopped();
+                // The timer was disposed by Disconnect while this callback was running.
             }
 
         }
