@@ -1042,7 +1042,7 @@ namespace RalsaRex.VoIP
                 if (!_clearingBuffer)
                     if (_waveOut.PlaybackState == PlaybackState.Playing)
                     {
-                        _clearingBuffer = true;
+                        _clearingBuffer = _recording;
                         _playBuffer.ClearBuffer();
                     }
             }
