@@ -118,9 +118,9 @@ namespace RalsaRex.VoIP
             {
                 stpw = new Stopwatch ();
             }
-            // Sleep deadlines are taken from this stopwatch's ticks; it is restarted on every
-            // call, even when the thread already runs.
-            stpw.Restart ();
+            // Sleep deadlines are taken from this stopwatch's ticks; it is started once and keeps
+            // running across calls.
+            stpw.Start ();
             if (_paddleDecodeThread == null)
             {
                 _isRunning = true;
@@ -413,6 +413,10 @@ namespace RalsaRex.VoIP
                         }
                     }
                 }
+            }
+            if (keyActive)
+            {
+                AudioManager.CwSideToneKey = false;
             }
         }
 
