@@ -9,7 +9,7 @@ namespace RalsaRex.VSP
     /// <summary>
     /// Accepts connections on the loopback address only and serves each client on its own
     /// background thread, all sharing one radio. Client lists are changed from several threads
-    /// without locks.
+    /// under a shared lock.
     /// </summary>
     public class VirtualHrdIpServer : IDisposable
     {
@@ -89,6 +89,7 @@ namespace RalsaRex.VSP
 
         private Dictionary<TcpClient, Thread> _clientThreads = new Dictionary<TcpClient, Thread>();
         private List<TcpClient> _clients = new List<TcpClient>();
+        private readonly object _clientsLock = new object();
         private volatile bool isRunning;
         private RalsaRex.RCF.IRadio _radio;
         private TcpListener _tcpListener;
@@ -274,7 +275,7 @@ namespace RalsaRex.VSP
                                 {
                                     Thread _clientThread = new Thread(new ParameterizedThreadStart(HandleTcpClientThread));
                                     _clientThread.IsBackground = true;
-                                    _clientThreads.Add(_tcpClient, _clientThread);
+                                    lock (_clientsLock) { _clientThreads.Add(_tcpClient, _clientThread); }
                                     _clientThread.Start(_tcpClient);
                                 }
                                 else
@@ -320,22 +321,28 @@ namespace RalsaRex.VSP
 
         private void DropAllClients()
         {
-            // Walks backwards because DropClient removes entries from _clients while iterating.
-            for (int I = _clients.Count - 1; I >= 0; I--)
+            lock (_clientsLock)
             {
-                DropClient(_clients[I]);
+                // Walks backwards because DropClient removes entries from _clients while iterating.
+                for (int I = _clients.Count - 1; I >= 0; I--)
+                {
+                    DropClient(_clients[I]);
+                }
+                _clientThreads.Clear();
+                _clients.Clear();
             }
-            _clientThreads.Clear();
-            _clients.Clear();
         }
 
         private void DropClient(TcpClient client)
         {
             try
             {
-                if (_clients.Contains(client))
+                lock (_clientsLock)
                 {
-                    _clients.Remove(client);
+                    if (_clients.Contains(client))
+                    {
+                        _clients.Remove(client);
+                    }
                 }
             }
             catch (Exception ex)
@@ -345,9 +352,12 @@ namespace RalsaRex.VSP
 
             try
             {
-                if (_clientThreads.ContainsKey(client))
+                lock (_clientsLock)
                 {
-                    _clientThreads.Remove(client);
+                    if (_clientThreads.ContainsKey(client))
+                    {
+                        _clientThreads.Remove(client);
+                    }
                 }
             }
             catch (Exception ex)
@@ -376,7 +386,7 @@ namespace RalsaRex.VSP
         {
             this.OnUserThreadStarted();
             TcpClient tcpClient = (TcpClient)obj;
-            _clients.Add(tcpClient);
+            lock (_clientsLock) { _clients.Add(tcpClient); }
             OnUserIn(tcpClient);
 
             // Each connection has its own command handler, so CW keying flags are kept per client.
@@ -440,9 +450,12 @@ namespace RalsaRex.VSP
 
             try
             {
-                if (_clients.Contains(tcpClient))
+                lock (_clientsLock)
                 {
-                    _clients.Remove(tcpClient);
+                    if (_clients.Contains(tcpClient))
+                    {
+                        _clients.Remove(tcpClient);
+                    }
                 }
             }
             catch (Exception ex)
@@ -452,9 +465,12 @@ namespace RalsaRex.VSP
 
             try
             {
-                if (_clientThreads.ContainsKey(tcpClient))
+                lock (_clientsLock)
                 {
-                    _clientThreads.Remove(tcpClient);
+                    if (_clientThreads.ContainsKey(tcpClient))
+                    {
+                        _clientThreads.Remove(tcpClient);
+                    }
                 }
             }
             catch (Exception ex)
