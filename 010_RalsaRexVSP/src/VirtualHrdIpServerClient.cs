@@ -472,8 +472,8 @@ namespace RalsaRex.VSP
                 }
                 else if (data.ToLower().StartsWith("set frequencies-hz "))
                 {
-                    // Offset 19 is the length of "set frequencies-hz "; value[1] is read without
-                    // checking that a second value exists.
+                    // Offset 19 is the length of "set frequencies-hz "; value[1] is only read
+                    // when a second value exists.
                     string[] value = data.Substring(19).Trim().TrimEnd(new char[] { '\r' }).TrimEnd(new char[] { '\n' }).TrimEnd(new char[] { '\t' }).Split(new char[] { ' ' });
                     if (value[0].IsValidFrequency() && _radio.RadioState().GetFrequencyA() != value[0])
                     {
@@ -481,7 +481,7 @@ namespace RalsaRex.VSP
                     }
                     // VFO B is only written when the radio already reports a nonzero VFO B, so a
                     // radio without a second VFO is never sent one.
-                    if (value[1].IsValidFrequency() && _radio.RadioState().GetFrequencyB() != value[1] && !_radio.RadioState().GetFrequencyB().IsEmpty(false) && _radio.RadioState().GetFrequencyB().Trim('0').Length > 0)
+                    if (value.Length > 1 && value[1].IsValidFrequency() && _radio.RadioState().GetFrequencyB() != value[1] && !_radio.RadioState().GetFrequencyB().IsEmpty(false) && _radio.RadioState().GetFrequencyB().Trim('0').Length > 0)
                     {
                         toSend.Append(ProcessSetFrequencyBCommand(_radio, client, "set frequency-hz " + value[1]));
                     }
