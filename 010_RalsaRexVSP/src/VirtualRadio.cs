@@ -842,7 +842,7 @@ namespace RalsaRex.VSP
                                 {
                                     this._radio.SetButton("Stop", "1");
                                 }
-                                else if(this._radio.RadioState().GetDropdown("Mode").Contains("CW"))
+                                else if(this._radio.RadioState().GetDropdown("Mode")?.Contains("CW") == true)
                                 {
                                     if(this._radio.RadioState().GetMessage("CW") != null)
                                     {
@@ -851,7 +851,7 @@ namespace RalsaRex.VSP
                                         this._radio.SetMessage("CW", m);
                                     }
                                 }
-                                else if(this._radio.RadioState().GetDropdown("Mode").Contains("DATA"))
+                                else if(this._radio.RadioState().GetDropdown("Mode")?.Contains("DATA") == true)
                                 {
                                     if(this._radio.RadioState().GetMessage("DATA") != null)
                                     {
@@ -1541,7 +1541,7 @@ namespace RalsaRex.VSP
             {
                 smode = "Mode(s)";
             }
-            else
+            else if(sub || this._radio == null)
             {
                 return ";";
             }
@@ -1744,24 +1744,28 @@ namespace RalsaRex.VSP
 
         private string GenerateSM_RSP(bool sub)
         {
+            int meterVal = 0;
             if(this._radio != null)
             {
                 string val;
                 if(sub == false && this._radio.RadioState().GetMeter("smeter") != null)
                 {
                     val = this._radio.RadioState().GetMeter("smeter");
+                    // A meter reads "label,value,max", e.g. "S5,100,255"; the value is rescaled.
+                    meterVal = val.Split(',').ElementAtOrDefault(1).ToInt();
                 }
                 else if(sub == true && this._radio.RadioState().GetMeter("smeterb") != null)
                 {
                     val = this._radio.RadioState().GetMeter("smeterb");
+                    meterVal = val.Split(',').ElementAtOrDefault(1).ToInt();
                 }
             }
             int oldMin = 0;
             int oldMax = 255;
-            int val9 = this.GetNewValueFromNewRange(oldMin, oldMax, 0, 15, 0);
+            int val9 = this.GetNewValueFromNewRange(meterVal, oldMax, oldMin, 15, 0);
             if(this.K3Mode == K3Modes.K30)
             {
-                val9 = this.GetNewValueFromNewRange(oldMin, oldMax, 0, 21, 0);
+                val9 = this.GetNewValueFromNewRange(meterVal, oldMax, oldMin, 21, 0);
             }
             if(sub)
             {
