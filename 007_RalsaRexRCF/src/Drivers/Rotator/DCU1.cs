@@ -107,16 +107,12 @@ namespace RalsaRex.RCF.Drivers.Rotator
             if (_pollingTimer != null)
             {
                 _pollingTimer.Change(-1, -1);
-
-                _pollingTimer.Dispose();
-                _pollingTimer = null;
             }
 
-            // The port reference is dropped after closing, so this instance cannot reconnect.
+            // The port and the timer are kept, so Connect can open and poll again.
             if (port != null && port.IsOpen())
             {
                 port.Close();
-                port = null;
             }
         }
 
