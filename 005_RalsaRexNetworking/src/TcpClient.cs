@@ -99,6 +99,7 @@ namespace RalsaRex.Networking.Tcp {
                 }
                 catch (SocketException e) {
                     LastSocketException = e;
+                    _client.Close();
                     _client = null;
                     return false;
                 }
