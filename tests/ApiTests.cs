@@ -245,6 +245,12 @@ namespace RalsaRex.Tests
                 Assert.True(NetworkingTests.WaitFor(() => ReadOrNull(Path.Combine(dst, "sub", "b.txt")) == new string('b', 5000), 10000));
                 Assert.Equal("alpha", File.ReadAllText(Path.Combine(dst, "a.txt")));
 
+                // A zip that already exists is reported, not thrown on a pool thread.
+                string report = null;
+                Compression.CompressDirectory(src, zip, m => report = m);
+                Assert.True(NetworkingTests.WaitFor(() => report != null, 10000));
+                Assert.StartsWith("Compression failed", report);
+
                 var copy = Path.Combine(root, "copy");
                 Compression.DirectoryCopy(src, copy, false);
                 Assert.Equal("alpha", File.ReadAllText(Path.Combine(copy, "a.txt")));

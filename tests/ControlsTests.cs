@@ -194,6 +194,24 @@ namespace RalsaRex.Tests
             }
             Call(cw, "richEditControlTX_KeyDown", tx, new KeyEventArgs(Keys.Enter));
             Assert.Equal("radio::message::CW::TU", Expect("radio::message::CW::"));
+
+            // Sent on keypress, letters still waiting when Enter comes go before the word gap.
+            var onKeypress = typeof(CwKeyingControl).GetField("SendOnKeypress", BindingFlags.NonPublic | BindingFlags.Static);
+            onKeypress.SetValue(null, true);
+            try
+            {
+                foreach (var c in "cq")
+                {
+                    Call(cw, "richEditControlTX_KeyPress", tx, new KeyPressEventArgs(c));
+                }
+                Call(cw, "richEditControlTX_KeyDown", tx, new KeyEventArgs(Keys.Enter));
+                Assert.Equal("radio::message::CW::CQ", Expect("radio::message::CW::"));
+                Assert.Equal("radio::message::CW:: ", Expect("radio::message::CW::"));
+            }
+            finally
+            {
+                onKeypress.SetValue(null, false);
+            }
         }
 
         [Fact]
@@ -234,6 +252,10 @@ namespace RalsaRex.Tests
             grid.FocusedRowHandle = 0;
             Call(mem, "GridView1_KeyDown", grid, new KeyEventArgs(Keys.Return));
             Assert.StartsWith("radio::memory::14074000::", Expect("radio::memory::"));
+
+            // Once disabled, Return on a memory does nothing.
+            mem.DisableControl();
+            Call(mem, "GridView1_KeyDown", grid, new KeyEventArgs(Keys.Return));
         }
 
         [Fact]

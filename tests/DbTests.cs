@@ -138,6 +138,25 @@ namespace RalsaRex.Tests
             Assert.Single(rows);
             Assert.Equal(3573000.0, rows[0]["Frequency"]);
             Assert.Equal(0, Convert.ToInt32(rows[0]["OrbId"]));
+
+            // An older table without the DCS column cannot be copied; its memories stay.
+            var older = Path.Combine(dir, "older");
+            Directory.CreateDirectory(older);
+            using (var c = new SQLiteConnection("Data Source=" + Path.Combine(older, "Memories.db")))
+            {
+                c.Open();
+                using (var cmd = new SQLiteCommand("CREATE TABLE memories (Id INT PRIMARY KEY, Name TEXT, Frequency TEXT, Mode TEXT, Filter TEXT, Shift TEXT, Offset TEXT, TEN TEXT, TSQL TEXT, DEN TEXT);"
+                    + "INSERT INTO memories VALUES (1, 'Old', '3573000', 'USB', '', '', '', '', '', '');", c))
+                {
+                    cmd.ExecuteNonQuery();
+                }
+            }
+            new RadioMemories(older);
+            using (var c = new SQLiteConnection("Data Source=" + Path.Combine(older, "Memories.db")))
+            {
+                c.Open();
+                Assert.Equal(1L, new SQLiteCommand("SELECT COUNT(*) FROM memories", c).ExecuteScalar());
+            }
         }
     }
 }

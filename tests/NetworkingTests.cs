@@ -97,6 +97,12 @@ namespace RalsaRex.Tests
                 Assert.True(WaitFor(() => outs == 1));
                 Assert.Equal(0, server.ClientsCount());
                 Assert.False(client.IsConnected());
+
+                // The same client connects again and still gets command strings.
+                Assert.True(client.Connect("127.0.0.1", port));
+                Assert.True(WaitFor(() => server.ClientsCount() == 1));
+                Assert.Equal(1, server.SendCommandStringToAll("post::id::Again"));
+                Assert.True(WaitFor(() => clientStrings.Contains("post::id::Again")));
             }
             finally
             {

@@ -151,6 +151,18 @@ namespace RalsaRex.Tests
             Assert.True(end.Received("MD2;"));
             Assert.True(end.Received("TX;"));
             Done(radio, end);
+
+            // A driver file with set commands only: nothing is polled and the check falls back.
+            var doc = new XmlDocument();
+            doc.LoadXml("<Driver><Name>Set only</Name></Driver>");
+            var name = PortEnd.NewName();
+            var only = new RalsaRex.RCF.Drivers.XmlASCIIDriver(new VirtualComPort(), new RadioState(), doc);
+            Exception ex;
+            Assert.True(only.Connect(name, 38400, out ex), ex?.Message);
+            System.Threading.Thread.Sleep(300);
+            Assert.True(only.IsConnected());
+            Assert.True(only.IsDataFlowing());
+            only.Disconnect();
         }
 
         [Fact]
@@ -164,6 +176,8 @@ namespace RalsaRex.Tests
             radio.SetButton("TX", "1");
             Assert.True(port.VPORT.DSR);
             Assert.Equal("1", radio.RadioState().GetButton("TX"));
+            // Test switched on while keyed still lets TX off unkey the line.
+            radio.SetButton("Test", "1");
             radio.SetButton("TX", "0");
             Assert.False(port.VPORT.DSR);
             Done(radio, end);

@@ -302,6 +302,12 @@ namespace RalsaRex.Tests
                 Thread.Sleep(200);
                 CwPaddleDecoder.KEY = false;
                 Assert.True(WaitFor(() => { lock (keyed) return keyed.Count == 2; }, 2000));
+
+                // Stopping while the key is held turns the sidetone off.
+                CwPaddleDecoder.KEY = true;
+                Assert.True(WaitFor(() => AudioManager.CwSideToneKey, 2000));
+                CwPaddleDecoder.StopPaddleDecodeThread();
+                Assert.False(AudioManager.CwSideToneKey);
             }
             finally
             {

@@ -67,6 +67,8 @@ namespace RalsaRex.Tests
                 Assert.Equal("MD2;", end.Ask("MD;"));
                 Assert.Equal("MD$1;", end.Ask("MD$;"));
                 Assert.StartsWith("IF00050125000", end.Ask("IF;"));
+                // The S-meter "S0,100,255" reads 100 of 255, 8 on the K30 scale of 21.
+                Assert.Equal("SM0008;", end.Ask("SM;"));
 
                 end.Write("FA00014074000;TX;");
                 Assert.True(PortEnd.Wait(() => radio.RadioState().GetFrequencyA() == "14074000"));
@@ -168,6 +170,8 @@ namespace RalsaRex.Tests
                     Assert.Equal("50125000", ask("[1] get frequency"));
                     Assert.Equal("OK", ask("[1] set frequency-hz 7074000"));
                     Assert.Equal("7074000", radio.RadioState().GetFrequencyA());
+                    Assert.Equal("OK", ask("[1] set frequencies-hz 14074000"));
+                    Assert.Equal("14074000", radio.RadioState().GetFrequencyA());
                     Assert.Equal("UNKNOWN", ask("[1] tune up"));
                 }
             }
