@@ -9,7 +9,7 @@ WEB_PORT=8765
 LOGDIR=${LOGDIR:-/tmp/rcforb-standins}
 mkdir -p "$LOGDIR"
 
-for p in stubs/Directory/Directory.csproj stubs/Station/Station.csproj 001_RCForbClient/RCForbClient.csproj; do
+for p in stubs/Directory/Directory.csproj stubs/Station/Station.csproj RCForbClient/RCForbClient.csproj; do
     exe=$BIN/$(basename "$p" .csproj).exe
     if [ ! -f "$exe" ] || [ -n "$(find "$(dirname "$p")" -name '*.cs' -newer "$exe" -not -path '*/obj/*' | head -1)" ]; then
         dotnet build -c Release "$p" >"$LOGDIR/build.log" 2>&1 || { echo "build of $p failed, see $LOGDIR/build.log"; exit 1; }
