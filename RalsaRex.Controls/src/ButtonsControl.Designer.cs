@@ -186,16 +186,16 @@ namespace RalsaRex.Controls
                 var colCount = Math.Max(_lastColumnWidth, 1);
                 for (int curItemIndex = 0; curItemIndex < itemsCount; curItemIndex++)
                 {
-                    LayoutControlItem itemInSameRow;
+                    LayoutControlItem itemAbove;
                     if (curItemIndex < colCount)
                     {
-                        itemInSameRow = items[curItemIndex] as LayoutControlItem;
+                        itemAbove = items[curItemIndex] as LayoutControlItem;
                         items[curItemIndex].RestoreFromCustomization(layoutControlGroup1);
                     }
                     else
                     {
-                        itemInSameRow = items[curItemIndex - colCount] as LayoutControlItem;
-                        items[curItemIndex].RestoreFromCustomization(itemInSameRow, InsertType.Bottom);
+                        itemAbove = items[curItemIndex - colCount] as LayoutControlItem;
+                        items[curItemIndex].RestoreFromCustomization(itemAbove, InsertType.Bottom);
                     }
                 }
             }

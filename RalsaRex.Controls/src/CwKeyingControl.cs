@@ -182,22 +182,22 @@ namespace RalsaRex.Controls
         {
 
 			StringBuilder sb = new StringBuilder();
-			CwMacroSettings.ParseMacro(MacroF1, out string Color, out string Value);
-			sb.Append(Color + ",");
-			CwMacroSettings.ParseMacro(MacroF2, out Color, out Value);
-			sb.Append(Color + ",");
-			CwMacroSettings.ParseMacro(MacroF3, out Color, out Value);
-			sb.Append(Color + ",");
-			CwMacroSettings.ParseMacro(MacroF4, out Color, out Value);
-			sb.Append(Color + ",");
-			CwMacroSettings.ParseMacro(MacroF5, out Color, out Value);
-			sb.Append(Color + ",");
-			CwMacroSettings.ParseMacro(MacroF6, out Color, out Value);
-			sb.Append(Color + ",");
-			CwMacroSettings.ParseMacro(MacroF7, out Color, out Value);
-			sb.Append(Color + ",");
-			CwMacroSettings.ParseMacro(MacroF8, out Color, out Value);
-			sb.Append(Color);
+			CwMacroSettings.ParseMacro(MacroF1, out string Label, out string Value);
+			sb.Append(Label + ",");
+			CwMacroSettings.ParseMacro(MacroF2, out Label, out Value);
+			sb.Append(Label + ",");
+			CwMacroSettings.ParseMacro(MacroF3, out Label, out Value);
+			sb.Append(Label + ",");
+			CwMacroSettings.ParseMacro(MacroF4, out Label, out Value);
+			sb.Append(Label + ",");
+			CwMacroSettings.ParseMacro(MacroF5, out Label, out Value);
+			sb.Append(Label + ",");
+			CwMacroSettings.ParseMacro(MacroF6, out Label, out Value);
+			sb.Append(Label + ",");
+			CwMacroSettings.ParseMacro(MacroF7, out Label, out Value);
+			sb.Append(Label + ",");
+			CwMacroSettings.ParseMacro(MacroF8, out Label, out Value);
+			sb.Append(Label);
 			return sb.ToString();
 		}
 
@@ -210,42 +210,42 @@ namespace RalsaRex.Controls
         {
 			if (MacroF1.StartsWith(name))
 			{
-				CwMacroSettings.ParseMacro(MacroF1, out string Color, out string Value);
+				CwMacroSettings.ParseMacro(MacroF1, out string Label, out string Value);
 				return Value;
 			}
 			if (MacroF2.StartsWith(name))
 			{
-				CwMacroSettings.ParseMacro(MacroF2, out string Color, out string Value);
+				CwMacroSettings.ParseMacro(MacroF2, out string Label, out string Value);
 				return Value;
 			}
 			if (MacroF3.StartsWith(name))
 			{
-				CwMacroSettings.ParseMacro(MacroF3, out string Color, out string Value);
+				CwMacroSettings.ParseMacro(MacroF3, out string Label, out string Value);
 				return Value;
 			}
 			if (MacroF4.StartsWith(name))
 			{
-				CwMacroSettings.ParseMacro(MacroF4, out string Color, out string Value);
+				CwMacroSettings.ParseMacro(MacroF4, out string Label, out string Value);
 				return Value;
 			}
 			if (MacroF5.StartsWith(name))
 			{
-				CwMacroSettings.ParseMacro(MacroF5, out string Color, out string Value);
+				CwMacroSettings.ParseMacro(MacroF5, out string Label, out string Value);
 				return Value;
 			}
 			if (MacroF6.StartsWith(name))
 			{
-				CwMacroSettings.ParseMacro(MacroF6, out string Color, out string Value);
+				CwMacroSettings.ParseMacro(MacroF6, out string Label, out string Value);
 				return Value;
 			}
 			if (MacroF7.StartsWith(name))
 			{
-				CwMacroSettings.ParseMacro(MacroF7, out string Color, out string Value);
+				CwMacroSettings.ParseMacro(MacroF7, out string Label, out string Value);
 				return Value;
 			}
 			if (MacroF8.StartsWith(name))
 			{
-				CwMacroSettings.ParseMacro(MacroF8, out string Color, out string Value);
+				CwMacroSettings.ParseMacro(MacroF8, out string Label, out string Value);
 				return Value;
 			}
 			return null;
@@ -467,52 +467,52 @@ namespace RalsaRex.Controls
 			else if (e.KeyCode == Keys.F1)
 			{
 				e.SuppressKeyPress = true;
-				CwMacroSettings.ParseMacro(MacroF1, out string Color, out string Value);
+				CwMacroSettings.ParseMacro(MacroF1, out string Label, out string Value);
 				// The label array mimics a button click, so F1..F8 resolve through the same label
 				// lookup as the buttons.
-				ButtonsControlMacros_CheckButtonClicked(new string[] { Color, true.ToString() }, EventArgs.Empty);
+				ButtonsControlMacros_CheckButtonClicked(new string[] { Label, true.ToString() }, EventArgs.Empty);
 			}
 			else if (e.KeyCode == Keys.F2)
 			{
 				e.SuppressKeyPress = true;
-				CwMacroSettings.ParseMacro(MacroF2, out string Color, out string Value);
-				ButtonsControlMacros_CheckButtonClicked(new string[] { Color, true.ToString() }, EventArgs.Empty);
+				CwMacroSettings.ParseMacro(MacroF2, out string Label, out string Value);
+				ButtonsControlMacros_CheckButtonClicked(new string[] { Label, true.ToString() }, EventArgs.Empty);
 			}
 			else if (e.KeyCode == Keys.F3)
 			{
 				e.SuppressKeyPress = true;
-				CwMacroSettings.ParseMacro(MacroF3, out string Color, out string Value);
-				ButtonsControlMacros_CheckButtonClicked(new string[] { Color, true.ToString() }, EventArgs.Empty);
+				CwMacroSettings.ParseMacro(MacroF3, out string Label, out string Value);
+				ButtonsControlMacros_CheckButtonClicked(new string[] { Label, true.ToString() }, EventArgs.Empty);
 			}
 			else if (e.KeyCode == Keys.F4)
 			{
 				e.SuppressKeyPress = true;
-				CwMacroSettings.ParseMacro(MacroF4, out string Color, out string Value);
-				ButtonsControlMacros_CheckButtonClicked(new string[] { Color, true.ToString() }, EventArgs.Empty);
+				CwMacroSettings.ParseMacro(MacroF4, out string Label, out string Value);
+				ButtonsControlMacros_CheckButtonClicked(new string[] { Label, true.ToString() }, EventArgs.Empty);
 			}
 			else if (e.KeyCode == Keys.F5)
 			{
 				e.SuppressKeyPress = true;
-				CwMacroSettings.ParseMacro(MacroF5, out string Color, out string Value);
-				ButtonsControlMacros_CheckButtonClicked(new string[] { Color, true.ToString() }, EventArgs.Empty);
+				CwMacroSettings.ParseMacro(MacroF5, out string Label, out string Value);
+				ButtonsControlMacros_CheckButtonClicked(new string[] { Label, true.ToString() }, EventArgs.Empty);
 			}
 			else if (e.KeyCode == Keys.F6)
 			{
 				e.SuppressKeyPress = true;
- 				CwMacroSettings.ParseMacro(MacroF6, out string Color, out string Value);
-				ButtonsControlMacros_CheckButtonClicked(new string[] { Color, true.ToString() }, EventArgs.Empty);
+ 				CwMacroSettings.ParseMacro(MacroF6, out string Label, out string Value);
+				ButtonsControlMacros_CheckButtonClicked(new string[] { Label, true.ToString() }, EventArgs.Empty);
 			}
 			else if (e.KeyCode == Keys.F7)
 			{
 				e.SuppressKeyPress = true;
-				CwMacroSettings.ParseMacro(MacroF7, out string Color, out string Value);
-				ButtonsControlMacros_CheckButtonClicked(new string[] { Color, true.ToString() }, EventArgs.Empty);
+				CwMacroSettings.ParseMacro(MacroF7, out string Label, out string Value);
+				ButtonsControlMacros_CheckButtonClicked(new string[] { Label, true.ToString() }, EventArgs.Empty);
 			}
 			else if (e.KeyCode == Keys.F8)
 			{
 				e.SuppressKeyPress = true;
-				CwMacroSettings.ParseMacro(MacroF8, out string Color, out string Value);
-				ButtonsControlMacros_CheckButtonClicked(new string[] { Color, true.ToString() }, EventArgs.Empty);
+				CwMacroSettings.ParseMacro(MacroF8, out string Label, out string Value);
+				ButtonsControlMacros_CheckButtonClicked(new string[] { Label, true.ToString() }, EventArgs.Empty);
 			}
 		}
 

@@ -160,7 +160,7 @@ namespace RalsaRex.Networking
 
         private bool ConnectSocket(TcpClient client, string host, int port, out NetworkStream stream)
         {
-            bool connectSuccess = false;
+            bool connectFailed = false;
 
             client.NoDelay = true;
             client.ReceiveTimeout = 30000;
@@ -173,29 +173,29 @@ namespace RalsaRex.Networking
             catch (ArgumentException ae)
             {
                 Debug.WriteLine("ConnectSocket(" + host + "," + port + ") - Exception: ", ae);
-                connectSuccess = true;
+                connectFailed = true;
             }
             catch (SocketException se)
             {
                 Debug.WriteLine("ConnectSocket(" + host + "," + port + ") - Exception: ", se);
                 LastSocketException = se;
-                connectSuccess = true;
+                connectFailed = true;
             }
 
-            if (connectSuccess == false)
+            if (connectFailed == false)
             {
                 try
                 {
                     stream = client.GetStream();
                     return true;
                 }
-                catch (Exception sex)
+                catch (Exception streamEx)
                 {
-                    Debug.WriteLine("ConnectSocket() - Exception: ", sex);
-                    connectSuccess = true;
+                    Debug.WriteLine("ConnectSocket() - Exception: ", streamEx);
+                    connectFailed = true;
                 }
 
-                if (connectSuccess)
+                if (connectFailed)
                 {
                     try
                     {

@@ -2798,8 +2798,8 @@ namespace RalsaRex.RCF.Drivers.Radio.Icom
             try
             {
                 data = Convert.ToInt32(data * 2.55);
-                byte[] foo = StringToBCD(data.ToString().PadLeft(4, '0'));
-                byte[] send = { 0xFE, 0xFE, CIV, 0xE0, 0x14, command, foo[0], foo[1], 0xFD };
+                byte[] bcd = StringToBCD(data.ToString().PadLeft(4, '0'));
+                byte[] send = { 0xFE, 0xFE, CIV, 0xE0, 0x14, command, bcd[0], bcd[1], 0xFD };
                 SafeSend(send);
             }
             catch (Exception ex)
@@ -2811,44 +2811,44 @@ namespace RalsaRex.RCF.Drivers.Radio.Icom
         private void SetSldrSideTone(int data)
         {
             data = Convert.ToInt32(data * 2.55);
-            byte[] foo = StringToBCD(data.ToString().PadLeft(4, '0'));
+            byte[] bcd = StringToBCD(data.ToString().PadLeft(4, '0'));
             byte[] send;
             switch (RadioModel)
             {
                 case Model.Icom746Pro:
-                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x54, foo[0], foo[1], 0xFD };
+                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x54, bcd[0], bcd[1], 0xFD };
                     break;
                 case Model.Icom756ProII:
                 case Model.Icom756ProIII:
-                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x04, foo[0], foo[1], 0xFD };
+                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x04, bcd[0], bcd[1], 0xFD };
                     break;
                 case Model.Icom7000:
-                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x00, 0x15, foo[0], foo[1], 0xFD };
+                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x00, 0x15, bcd[0], bcd[1], 0xFD };
                     break;
                 case Model.Icom7100:
-                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x01, 0x33, foo[0], foo[1], 0xFD };
+                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x01, 0x33, bcd[0], bcd[1], 0xFD };
                     break;
                 case Model.Icom7200:
-                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x03, 0x05, foo[0], foo[1], 0xFD };
+                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x03, 0x05, bcd[0], bcd[1], 0xFD };
                     break;
                 case Model.Icom7300:
-                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x01, 0x58, foo[0], foo[1], 0xFD };
+                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x01, 0x58, bcd[0], bcd[1], 0xFD };
                     break;
                 case Model.Icom7410:
-                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x00, 0x68, foo[0], foo[1], 0xFD };
+                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x00, 0x68, bcd[0], bcd[1], 0xFD };
                     break;
                 case Model.Icom7600:
-                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x00, 0x24, foo[0], foo[1], 0xFD };
+                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x00, 0x24, bcd[0], bcd[1], 0xFD };
                     break;
                 case Model.Icom7700:
                 case Model.Icom7850:
-                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x00, 0x23, foo[0], foo[1], 0xFD };
+                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x00, 0x23, bcd[0], bcd[1], 0xFD };
                     break;
                 case Model.Icom7800:
-                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x00, 0x17, foo[0], foo[1], 0xFD };
+                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x00, 0x17, bcd[0], bcd[1], 0xFD };
                     break;
                 case Model.Icom9100:
-                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x00, 0x95, foo[0], foo[1], 0xFD };
+                    send = new byte[] { 0xFE, 0xFE, CIV, 0xE0, 0x1A, 0x05, 0x00, 0x95, bcd[0], bcd[1], 0xFD };
                     break;
                 default:
                     return;
@@ -3410,7 +3410,7 @@ namespace RalsaRex.RCF.Drivers.Radio.Icom
                     {
                         _port.Send(SetAddress(Commands.setSelectSub));
                     }
-                    for (int foo = 0; get_state.GetFrequencyB() == "" && foo < 3; foo++)
+                    for (int tries = 0; get_state.GetFrequencyB() == "" && tries < 3; tries++)
                     {
                         Thread.Sleep(500);
                         _port.Read();
@@ -3731,15 +3731,15 @@ namespace RalsaRex.RCF.Drivers.Radio.Icom
                 && data[0] == 0xFE && data[1] == 0xFE)
             {
                 // MAX 2 per group
-                int foo = 0;
+                int markers = 0;
                 for (int i = 0; i < data.Length; i++)
                 {
-                    byte bar = data[i];
-                    if ((bar == CIV && i < 4) || bar == 0xFE || bar == 0xE0)
+                    byte b = data[i];
+                    if ((b == CIV && i < 4) || b == 0xFE || b == 0xE0)
                     {
-                        foo++;
+                        markers++;
                     }
-                    if (foo > 4)
+                    if (markers > 4)
                     {
                         return;
                     }
