@@ -110,7 +110,7 @@ namespace RalsaRex.Controls
             {
                 // The timer is stopped before it is disposed so that no callback is queued
                 // afterwards. The next keypress in send-on-keypress mode creates a new timer.
-                sendOnKeyPressTimer.Change(-1, -1);
+                sendOnKeyPressTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
                 sendOnKeyPressTimer.Dispose();
                 sendOnKeyPressTimer = null;
             }
@@ -366,7 +366,7 @@ namespace RalsaRex.Controls
                             {
                                 // This runs on a thread-pool thread. Disarming first prevents a
                                 // second firing while sending.
-                                sendOnKeyPressTimer.Change(-1, -1);
+                                sendOnKeyPressTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
                                 // While disconnected, the buffer is kept and keeps growing until a
                                 // later flush happens while connected.
                                 if (_client != null && _client.IsConnected())
@@ -382,7 +382,7 @@ namespace RalsaRex.Controls
                         lock (txKeyBuffer)
                         {
                             txKeyBuffer.Append(s);
-                            sendOnKeyPressTimer.Change(TypingDelay, -1);
+                            sendOnKeyPressTimer.Change(TypingDelay, System.Threading.Timeout.Infinite);
                         }
                     }
                 }
@@ -420,7 +420,7 @@ namespace RalsaRex.Controls
                     {
                         if (_client != null && _client.IsConnected() && txKeyBuffer.Length > 0)
                         {
-                            sendOnKeyPressTimer?.Change(-1, -1);
+                            sendOnKeyPressTimer?.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
                             SendCWString?.Invoke(txKeyBuffer.ToString(), EventArgs.Empty);
                             CwPaddleDecoder.playCwString(txKeyBuffer.ToString());
                             txKeyBuffer.Clear();

@@ -158,7 +158,7 @@ namespace RalsaRex.Networking {
 
                             // UDP USEROUT
                             if (client != null && !client.Connected) {
-                                if (recv < 0 && LastSocketException.ErrorCode == 10054) {
+                                if (recv < 0 && LastSocketException.SocketErrorCode == SocketError.ConnectionReset) {
                                     lock (_clientsLock) {
                                         if (_clients.Contains(client)) {
                                             _clients.Remove(client);

@@ -52,7 +52,7 @@ namespace RalsaRex.RCF.Drivers.Relay
             get_state.SetButton("SW15", "0");
             get_state.SetButton("SW16", "0");
 
-            _pollingTimer = new System.Threading.Timer(pollingTimerCallback, null, -1, -1);
+            _pollingTimer = new System.Threading.Timer(pollingTimerCallback, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
         }
 
         public bool Connect(string port, int baud, out Exception ex)
@@ -69,7 +69,7 @@ namespace RalsaRex.RCF.Drivers.Relay
         public void Disconnect()
         {
             isConnected = false;
-            _pollingTimer.Change(-1, -1);
+            _pollingTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
         }
 
         public void SetButton(string name, string value)

@@ -45,7 +45,7 @@ namespace RalsaRex.RCF.Drivers.Rotator
             get_state.SetFullName("DCU1 Rotator Protocol Driver");
             get_state.SetVersion("0.9");
 
-            _pollingTimer = new System.Threading.Timer(PollingTimerCallback, null, -1, -1);
+            _pollingTimer = new System.Threading.Timer(PollingTimerCallback, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
         }
 
         public bool Connect(string comport, int baud, out Exception ex)
@@ -106,7 +106,7 @@ namespace RalsaRex.RCF.Drivers.Rotator
 
             if (_pollingTimer != null)
             {
-                _pollingTimer.Change(-1, -1);
+                _pollingTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
             }
 
             // The port and the timer are kept, so Connect can open and poll again.
@@ -177,7 +177,7 @@ namespace RalsaRex.RCF.Drivers.Rotator
         {
             // The timer is paused while polling so a slow read (up to 500 ms) cannot overlap the
             // next tick; it is re-armed only while connected.
-            _pollingTimer.Change(-1, -1);
+            _pollingTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 
             if (port != null && port.IsOpen())
             {

@@ -39,7 +39,7 @@ namespace RalsaRex.RCF.Drivers.Rotator
             get_state.SetFullName("Dummy Rotator Driver");
             get_state.SetVersion("0.1");
 
-            _pollingTimer = new System.Threading.Timer(pollingTimerCallback, null, -1, -1);
+            _pollingTimer = new System.Threading.Timer(pollingTimerCallback, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
         }
 
         public bool Connect(string port, int baud, out Exception ex)

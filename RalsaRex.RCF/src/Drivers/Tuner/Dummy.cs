@@ -34,7 +34,7 @@ namespace RalsaRex.RCF.Drivers.Tuner
             get_state.SetVersion("0.1");
 
             // Created stopped (-1 due time and period); Connect starts it and Disconnect stops it.
-            _pollingTimer = new System.Threading.Timer(pollingTimerCallback, null, -1, -1);
+            _pollingTimer = new System.Threading.Timer(pollingTimerCallback, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
         }
 
         public bool Connect(string port, int baud, out Exception ex)
@@ -65,7 +65,7 @@ namespace RalsaRex.RCF.Drivers.Tuner
         public void Disconnect()
         {
             isConnected = false;
-            _pollingTimer.Change(-1, -1);
+            _pollingTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
         }
 
         public void SetFrequency(string freq)
