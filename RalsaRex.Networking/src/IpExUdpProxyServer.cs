@@ -114,8 +114,7 @@ namespace RalsaRex.Networking {
                 _clients.CopyTo(c);
             }
 
-            IServerClient[] r = c;
-            return r;
+            return c;
         }
 
         private IpExUdpProxyServerClient GetUdpProxyServerClient(EndPoint ep) {

@@ -498,7 +498,7 @@ namespace RalsaRex.Networking
                 ((buff[0] > 0) && (buff[4] == 0 || buff[4] == 1 || buff[4] == 2) &&
                 (buff[5] == 0) && (buff[6] == 0) && (buff[7] == 0) && (buff[8] == 0) && (buff[9] == 0)))
             {
-                int l = (int)BitConverter.ToInt32(buff, 0);
+                int l = BitConverter.ToInt32(buff, 0);
                 if (l == 54)
                 {
                     type = AudioPacketType.SessionID;
@@ -554,7 +554,7 @@ namespace RalsaRex.Networking
                     }
 
                     // Extract Data
-                    int sidlen = (int)BitConverter.ToInt32(buff, 4);
+                    int sidlen = BitConverter.ToInt32(buff, 4);
                     string rcvsid = Encoding.UTF8.GetString(buff, 8, sidlen);
                     if (_sid != null && rcvsid != _sid) // Resend session id if incorrect, as the remote rig server was not stopped and we need to sync.
                     {

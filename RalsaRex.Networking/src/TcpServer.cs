@@ -254,7 +254,7 @@ namespace RalsaRex.Networking
                 }
                 else
                 {
-                    n = Read(_client, _stream, data, 0, (int)(len));
+                    n = Read(_client, _stream, data, 0, len);
                 }
             }
             return n;
