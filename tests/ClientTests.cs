@@ -51,7 +51,7 @@ namespace RalsaRex.Tests
             }
         }
 
-        // Job 1: a start-up link names the station to connect to.
+        // A start-up link names the station to connect to.
         [Fact]
         public void StartupLinkWithHostPortsAndCallsign()
         {
@@ -113,7 +113,7 @@ namespace RalsaRex.Tests
             }
         }
 
-        // Job 4: connect to a station over UDP, log in, disconnect.
+        // Connect to a station over UDP, log in, disconnect.
         [Fact]
         public void ConnectsLogsInAndDisconnectsOverUdp()
         {
@@ -178,7 +178,7 @@ namespace RalsaRex.Tests
             }
         }
 
-        // Job 11: the microphone goes to the station while its TX button is on.
+        // The microphone goes to the station while its TX button is on.
         [Fact]
         public void MicrophoneIsSentOnlyWhileStationTransmits()
         {
@@ -232,7 +232,7 @@ namespace RalsaRex.Tests
             Assert.False(m.IsConnectingOrConnected);
         }
 
-        // Job 3: the lobby shows Remotes.db and merges the directory's feed into it.
+        // The lobby shows Remotes.db and merges the directory's feed into it.
         [Fact]
         public void LobbyLoadsRemotesDbAndSyncsFeed()
         {
@@ -293,7 +293,7 @@ namespace RalsaRex.Tests
             }
         }
 
-        // Job 14: window and theme options survive a save and read through the registry.
+        // Window and theme options survive a save and read through the registry.
         [Fact]
         public void OptionsSettingsRoundTrip()
         {
@@ -340,7 +340,7 @@ namespace RalsaRex.Tests
             }
         }
 
-        // Job 12/13: device settings survive a save and read through the registry.
+        // Device settings survive a save and read through the registry.
         [Fact]
         public void DeviceSettingsRoundTrip()
         {
