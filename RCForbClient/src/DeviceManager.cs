@@ -979,7 +979,7 @@ namespace RCForbClient
                         if (ex2 == null)
                             es.Add(new Exception("Error Serial CAT on " + SerialCAT_Port + "."));
                         else
-                            es.Add(new Exception("Error Serial CAT on " + SerialCAT_Port + ". ", ex2)); ;
+                            es.Add(new Exception("Error Serial CAT on " + SerialCAT_Port + ". ", ex2));
                         ret = false;
                     }
                     System.Threading.Thread.Sleep(100);
@@ -1000,7 +1000,7 @@ namespace RCForbClient
                         if (ex2 == null)
                             es.Add(new Exception("Error starting PTT detection on " + SerialPTTDetect_Port + "."));
                         else
-                            es.Add(new Exception("Error starting PTT detection on " + SerialPTTDetect_Port + ". ", ex2)); ;
+                            es.Add(new Exception("Error starting PTT detection on " + SerialPTTDetect_Port + ". ", ex2));
                         ret = false;
                     }
                     System.Threading.Thread.Sleep(100);
@@ -1022,7 +1022,7 @@ namespace RCForbClient
                         if (ex2 == null)
                             es.Add(new Exception("Error starting CW detection on " + SerialCWDetect_Port + "."));
                         else
-                            es.Add(new Exception("Error starting CW detection on " + SerialCWDetect_Port + ". ", ex2)); ;
+                            es.Add(new Exception("Error starting CW detection on " + SerialCWDetect_Port + ". ", ex2));
                         ret = false;
                     }
                     System.Threading.Thread.Sleep(100);

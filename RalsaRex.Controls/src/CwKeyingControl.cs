@@ -340,7 +340,7 @@ namespace RalsaRex.Controls
 					FollowRemoteCwSpeed = rtb.FollowRemoteCwSpeed;
 					SaveSettings();
 				};
-				popupContainerEdit1.CloseUp += closeUpHandler; ;
+				popupContainerEdit1.CloseUp += closeUpHandler;
 
 				popupContainerEdit1.PopupFormAdjustedMinSize(rtb.MinimumSize);
 				popupContainerEdit1.PopupControl = pcc;
@@ -545,7 +545,7 @@ namespace RalsaRex.Controls
 					this.buttonsControlMacros.Clear();
 					this.buttonsControlMacros.SetButtons(GetButtons());
 				};
-				popupContainerEdit1.CloseUp += closeUpHandler; ;
+				popupContainerEdit1.CloseUp += closeUpHandler;
 
 				popupContainerEdit1.PopupFormAdjustedMinSize(rtb.MinimumSize);
 				popupContainerEdit1.PopupControl = pcc;

@@ -319,7 +319,7 @@ namespace RalsaRex.Controls
             
             if (!System.IO.Directory.Exists(path))
             {
-                System        .IO.Directory.CreateDirectory(path);
+                System.IO.Directory.CreateDirectory(path);
             }
 
             // Without the default files the method returns before navigating, so ControlReady is

@@ -236,7 +236,7 @@ namespace RalsaRex.Controls
                                     // with its newline. For example, a queue of "A\nB\n" shows A
                                     // and leaves "B\n".
                                     _label.Text = infoTimed.Split(new char[] { '\n' })[0];
-                                    infoTimed = infoTimed.Replace((infoTimed.Split(new char[] { '\n' })[0]) + '\n', ""); ;
+                                    infoTimed = infoTimed.Replace((infoTimed.Split(new char[] { '\n' })[0]) + '\n', "");
                                 }));
                             }
                         }
