@@ -362,23 +362,7 @@ namespace RalsaRex.Controls
                         // deadline back, so text goes out TypingDelay ms after the last key. For
                         // example, at 150 ms, typing "CQ" quickly sends "CQ" as one string.
                         if (sendOnKeyPressTimer == null)
-                            sendOnKeyPressTimer = new System.Threading.Timer((object o) =>
-                            {
-                                // This runs on a thread-pool thread. Disarming first prevents a
-                                // second firing while sending.
-                                sendOnKeyPressTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
-                                // While disconnected, the buffer is kept and keeps growing until a
-                                // later flush happens while connected.
-                                if (_client != null && _client.IsConnected())
-                                {
-                                    lock (txKeyBuffer)
-                                    {
-                                        SendCWString?.Invoke(txKeyBuffer.ToString(), EventArgs.Empty);
-                                        CwPaddleDecoder.playCwString(txKeyBuffer.ToString());
-                                        txKeyBuffer.Clear();
-                                    }
-                                }
-                            });
+                            sendOnKeyPressTimer = new System.Threading.Timer((object o) => SendBufferedKeys());
                         lock (txKeyBuffer)
                         {
                             txKeyBuffer.Append(s);
@@ -396,6 +380,27 @@ namespace RalsaRex.Controls
             }
 			e.Handled = true;
 		}
+
+        /// <summary>
+        /// Sends the letters waiting in send-on-keypress mode, from the timer on a thread-pool
+        /// thread or from Enter.
+        /// </summary>
+        private void SendBufferedKeys()
+        {
+            // Disarming first prevents a second firing while sending.
+            sendOnKeyPressTimer?.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+            // While disconnected, the buffer is kept and keeps growing until a later flush
+            // happens while connected.
+            if (_client != null && _client.IsConnected())
+            {
+                lock (txKeyBuffer)
+                {
+                    SendCWString?.Invoke(txKeyBuffer.ToString(), EventArgs.Empty);
+                    CwPaddleDecoder.playCwString(txKeyBuffer.ToString());
+                    txKeyBuffer.Clear();
+                }
+            }
+        }
 
         private void richEditControlTX_KeyDown(object sender, KeyEventArgs e)
 		{
@@ -418,12 +423,9 @@ namespace RalsaRex.Controls
                     // then a word gap is sent, as a char rather than a string.
                     lock (txKeyBuffer)
                     {
-                        if (_client != null && _client.IsConnected() && txKeyBuffer.Length > 0)
+                        if (txKeyBuffer.Length > 0)
                         {
-                            sendOnKeyPressTimer?.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
-                            SendCWString?.Invoke(txKeyBuffer.ToString(), EventArgs.Empty);
-                            CwPaddleDecoder.playCwString(txKeyBuffer.ToString());
-                            txKeyBuffer.Clear();
+                            SendBufferedKeys();
                         }
                         SendCWString?.Invoke(' ', EventArgs.Empty);
                     }
