@@ -143,7 +143,7 @@ namespace RalsaRex.RCF.Drivers.Rotator
                                 // The target goes out without the bearing offset that polled
                                 // bearings get, zero-padded to three digits, e.g. 45 is sent as
                                 // "AP1045;" when there is no offset.
-                                port.Send("AP1" + (((_gotoBearing - get_state.GetBearingOffset()) % 360 + 360) % 360).ToString().PadLeft(3, '0') + ";");
+                                port.Send("AP1" + (_gotoBearing - get_state.GetBearingOffset()).ToString().To360Degree().ToString().PadLeft(3, '0') + ";");
                                 // Short pause between setting the target and issuing the move
                                 // command.
                                 System.Threading.Thread.Sleep(50);
