@@ -10,8 +10,17 @@ export MONO_IOMAP=all
 dotnet build RCForb.slnx -c Release -nologo -v q
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 cd bin/tests
+# A private X server for the WinForms tests. Xvfb picks a display that is free here and
+# names it once it accepts connections; xvfb-run would run the tests even when its server failed.
+xdir=$(mktemp -d)
+Xvfb -displayfd 3 -nolisten tcp -screen 0 1280x1024x24 3>"$xdir/display" 2>"$xdir/log" &
+xvfb=$!
+trap 'kill $xvfb 2>/dev/null; rm -rf "$xdir"' EXIT
+for _ in $(seq 100); do [ -s "$xdir/display" ] && break; sleep 0.1; done
+if [ ! -s "$xdir/display" ]; then cat "$xdir/log" >&2; echo "Xvfb did not start" >&2; exit 1; fi
+export DISPLAY=:$(tr -d '[:space:]' <"$xdir/display")
 set +e
-xvfb-run -a mono "$runner" RalsaRex.Tests.dll -noshadow -parallel none "$@" | tee /tmp/xunit.out
+mono "$runner" RalsaRex.Tests.dll -noshadow -parallel none "$@" | tee /tmp/xunit.out
 rc=${PIPESTATUS[0]}
 set -e
 # The runner's closing summary as the plain line CI reads.
