@@ -153,9 +153,9 @@ namespace RalsaRex.RCF.Drivers.Radio.Flex
             serialThread = new Thread(this.SerialDataThread);
             serialThread.Name = "PowerSdrSerialDataThread";
             serialThread.IsBackground = true;
-            serialThread.Start();
             _isDataFlow = true;
             _isConnected = true;
+            serialThread.Start();
             return true;
         }
 

@@ -454,9 +454,9 @@ namespace RalsaRex.RCF.Drivers.Radio.Icom
                     serialThread = new Thread(SerialDataThread);
                     serialThread.Name = "IcomSerialDataThread";
                     serialThread.IsBackground = true;
-                    serialThread.Start();
                     _isDataFlow = true;
                     _isConnected = true;
+                    serialThread.Start();
                     return true;
                 }
                 else
