@@ -112,18 +112,11 @@ namespace RalsaRex.DB
         {
             DataTable dt = new DataTable();
             dt.BeginLoadData(); // Turns off notifications, index maintenance, and constraints while loading data
-            SQLiteDataAdapter sqlda = new SQLiteDataAdapter(cmd);
-            // With this off, the rows the adapter fills are left in the Added state instead of
-            // being accepted.
-            sqlda.AcceptChangesDuringFill = false; // Do not accept changes during Fill operation.
             try {
-                // The reader loads the table first, and then the adapter runs the same command
-                // again and merges its result into the same table. A table with a primary key ends
-                // up with the rows matched by key, and one without a key could end up holding each
-                // row twice.
+                // The reader loads the rows unchanged, with the primary key and table name the
+                // command's result gives.
                 using (SQLiteDataReader sqlr = cmd.ExecuteReader()) {
                     dt.Load(sqlr);
-                    sqlda.Fill(dt);
                     sqlr.Close();
                 }
             }

@@ -152,9 +152,8 @@ namespace RalsaRex.DB
                     this.mems.Columns["TSQL"].DefaultValue = "";
                     this.mems.Columns["DEN"].DefaultValue = "";
                     this.mems.Columns["DCS"].DefaultValue = "";
-                    // Setting the defaults leaves the rows unchanged, but the loaded rows may be
-                    // in the Added state. Accepting them here keeps the first save from
-                    // re-inserting rows that already exist.
+                    // Setting the defaults leaves the loaded rows unchanged, so the first save
+                    // does not re-insert rows that already exist.
                     this.mems.AcceptChanges();
                 }
             }

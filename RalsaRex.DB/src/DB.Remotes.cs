@@ -108,8 +108,8 @@ namespace RalsaRex.DB
                 this.rmts = this.db.GetDataTable(cmd, out e);
                 if (this.rmts != null)
                 {
-                    // These column defaults match the SQL defaults. AcceptChanges afterwards keeps
-                    // the freshly loaded rows from being inserted again on the next save.
+                    // These column defaults match the SQL defaults. Setting them leaves the loaded
+                    // rows unchanged, so the next save does not insert them again.
                     this.rmts.Columns["RadioName"].DefaultValue = "Unknown";
                     this.rmts.Columns["Country"].DefaultValue = "Unknown";
                     this.rmts.Columns["State"].DefaultValue = "Unknown";
