@@ -133,7 +133,8 @@ namespace RalsaRex.DB
 
         /// <summary>
         /// Writes all pending row changes of the table back to the database table of the same name
-        /// in one transaction. The accepted table state only advances when the commit succeeds.
+        /// in one transaction. Each row the adapter saves is accepted, and a row that fails keeps
+        /// its change.
         /// </summary>
         public bool SaveDataTable(DataTable t, out Exception e, bool clearErrors = true)
         {
@@ -163,9 +164,8 @@ namespace RalsaRex.DB
                     }
                 }
             }
-            // Every row becomes Unchanged here, including any row that failed and kept its error.
-            // Such a row is not resent on the next save.
-            t.AcceptChanges();
+            // The adapter has accepted each row it saved. A row that failed keeps its change and
+            // is resent on the next save.
             return true;
         }
 

@@ -197,9 +197,10 @@ namespace RalsaRex.DB
             if (row != null) {
                 System.Data.SQLite.SQLiteParameter[] parms = { new System.Data.SQLite.SQLiteParameter("@ORBID", orbid) };
                 if (this.db.Delete("remotes", "OrbId = @ORBID", parms, out e) > 0) {
-                    // The database row is already gone, so this save only clears the deleted row
-                    // out of the cache.
+                    // The database row is already gone, so the deleted row is only cleared out of
+                    // the cache.
                     row.Delete();
+                    row.AcceptChanges();
                     return this.db.SaveDataTable(this.rmts, out e);
                 }
             }
