@@ -158,5 +158,28 @@ namespace RalsaRex.Tests
                 Assert.Equal(1L, new SQLiteCommand("SELECT COUNT(*) FROM memories", c).ExecuteScalar());
             }
         }
+
+        [Fact]
+        public void Engine_LoadsRowsOnce_KeepsAFailedRowForTheNextSave_StopsOnAFailedCount()
+        {
+            var db = new Engine();
+            Exception e;
+            Assert.True(db.Open(Path.Combine(dir, "Engine.db"), out e));
+            db.ExecuteNonQuery(db.NewCommand("CREATE TABLE log (line TEXT); INSERT INTO log VALUES ('a'); CREATE TABLE settings (name TEXT PRIMARY KEY, value TEXT);"), out e);
+            Assert.Single(db.GetDataTable(db.NewCommand("SELECT * FROM log"), out e).Rows);
+
+            var t = db.GetDataTable(db.NewCommand("SELECT * FROM settings"), out e);
+            t.Rows.Add("band", "20m");
+            db.ExecuteNonQuery(db.NewCommand("INSERT INTO settings VALUES ('band', '40m')"), out e);
+            db.SaveDataTable(t, out e);
+            db.ExecuteNonQuery(db.NewCommand("DELETE FROM settings"), out e);
+            db.SaveDataTable(t, out e);
+            Assert.Equal("20m", db.ExecuteScalar(db.NewCommand("SELECT value FROM settings WHERE name = 'band'"), out e));
+
+            var data = new System.Collections.Generic.Dictionary<string, string> { { "name", "mode" }, { "value", "CW" } };
+            Assert.False(db.UpdateOrInsert("settings", data, "name = @NAME AND", out e));
+            Assert.NotNull(e);
+            Assert.Equal(1L, db.ExecuteScalar(db.NewCommand("SELECT COUNT(*) FROM settings"), out e));
+        }
     }
 }

@@ -393,7 +393,11 @@ namespace RalsaRex.DB
             foreach (var kv in data) {
                 parms.Add(new SQLiteParameter(this.ColumnNameToParameter(kv.Key), kv.Value));
             }
-            if(Count(tableName, where, parms.ToArray(), out ex) > 0) {
+            var count = Count(tableName, where, parms.ToArray(), out ex);
+            if (count < 0) {
+                return false;
+            }
+            if(count > 0) {
                 return Update(tableName, data, where, out ex);
             }
             else {
