@@ -57,6 +57,7 @@ namespace RalsaRex.Tests
             Assert.True(port.Open(name, 38400, out ex));
             // MD is answered only for a radio that has a sub receiver mode.
             radio.SetDropdown("Sub Mode", "LSB");
+            radio.SetButton("M1", "0");
             var vr = new VirtualRadio(port, radio);
             vr.Start();
             using (var end = PortEnd.Open(name))
@@ -76,6 +77,8 @@ namespace RalsaRex.Tests
                 Assert.Equal("FA00014074000;", end.Ask("fa;"));
                 end.Write("RX;");
                 Assert.True(PortEnd.Wait(() => radio.RadioState().GetButton("TX") == "0"));
+                end.Write("SWT21;");
+                Assert.True(PortEnd.Wait(() => radio.RadioState().GetButton("M1") == "1"));
             }
             vr.Dispose();
             port.Close();

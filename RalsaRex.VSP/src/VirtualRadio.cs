@@ -1362,13 +1362,13 @@ namespace RalsaRex.VSP
                                     case "SWT21":
                                         if(this._radio.RadioState().GetButton("M1") != null)
                                         {
-                                            this._radio.SetButton("M1", this._radio.RadioState().GetButton("M1").ToBool().ToInt().ToString());
+                                            this._radio.SetButton("M1", (!this._radio.RadioState().GetButton("M1").ToBool()).ToInt().ToString());
                                         }
                                         return;
                                     case "SWT31":
                                         if(this._radio.RadioState().GetButton("M2") != null)
                                         {
-                                            this._radio.SetButton("M2", this._radio.RadioState().GetButton("M2").ToBool().ToInt().ToString());
+                                            this._radio.SetButton("M2", (!this._radio.RadioState().GetButton("M2").ToBool()).ToInt().ToString());
                                         }
                                         return;
                                 }
@@ -1407,7 +1407,7 @@ namespace RalsaRex.VSP
                                     case "SWT35":
                                         if(this._radio.RadioState().GetButton("M3") != null)
                                         {
-                                            this._radio.SetButton("M3", this._radio.RadioState().GetButton("M3").ToBool().ToInt().ToString());
+                                            this._radio.SetButton("M3", (!this._radio.RadioState().GetButton("M3").ToBool()).ToInt().ToString());
                                         }
                                         return;
                                 }
@@ -1418,7 +1418,7 @@ namespace RalsaRex.VSP
                                     case "SWT39":
                                         if(this._radio.RadioState().GetButton("M4") != null)
                                         {
-                                            this._radio.SetButton("M4", this._radio.RadioState().GetButton("M4").ToBool().ToInt().ToString());
+                                            this._radio.SetButton("M4", (!this._radio.RadioState().GetButton("M4").ToBool()).ToInt().ToString());
                                         }
                                         return;
                                 }
@@ -1429,7 +1429,7 @@ namespace RalsaRex.VSP
                                     case "SWT37":
                                         if(this._radio.RadioState().GetButton("REC") != null)
                                         {
-                                            this._radio.SetButton("REC", this._radio.RadioState().GetButton("REC").ToBool().ToInt().ToString());
+                                            this._radio.SetButton("REC", (!this._radio.RadioState().GetButton("REC").ToBool()).ToInt().ToString());
                                         }
                                         return;
                                 }
